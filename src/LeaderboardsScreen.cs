@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty screen component.
+/// </summary>
+public class LeaderboardsScreen : MonoBehaviour
+{
+}
