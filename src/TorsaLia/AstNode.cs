@@ -179,7 +179,7 @@ namespace TorsaLia
             // These nodes never fold as a whole; each child is folded on its own and false is
             // returned.
             if (op == Op.AST_BLOCK || op == Op.AST_FOR || op == Op.IF || op == Op.CALL || op == Op.O_NEW || op == Op.A_NEW || op == Op.AST_ELEMENT) {
-                for (int i = 0, c = sub.Length; i < c; ++i) {
+                for (int i = 0, c = sub == null ? 0 : sub.Length; i < c; ++i) {
                     if (sub[i] != null && sub[i].Eval(vm, scope, foldChildren)) {
                         sub[i].PopFold(vm);
                     }
@@ -226,10 +226,12 @@ namespace TorsaLia
             }
             if (op == Op.AST_AS) {
                 if (!lhs.Eval(vm, scope, foldChildren)) return false;
+                // A Var, Object or Array has no literal form, so only the operand folds.
+                if (resultType > ValueType.String) { lhs.PopFold(vm); return false; }
                 
                 // Scratch program of at most two conversion ops; c counts how many slots are
-                // overwritten. Unused slots keep the I_NEG placeholders and still run.
-                byte[] code = new byte[] {(byte)Op.I_NEG, (byte)Op.I_NEG };
+                // overwritten. Unused slots stay NOP.
+                byte[] code = new byte[2];
                 int c = 0;
                 if (lhs.resultType != ValueType.Var) {
                     code[c++] = (byte)OpHelper.Op4Type(Op.B_TO_V, lhs.resultType);
@@ -285,6 +287,8 @@ namespace TorsaLia
                 }
                 return false;
             }
+            // A Var result (JsonParse) has no literal form, so only its operand folds.
+            if (resultType > ValueType.String) { lhs.PopFold(vm); return false; }
             // Both operands are on the VM stack, so running the single op computes the constant
             // result.
             byte[] dataLeft = new byte[] { (byte)op };

@@ -14,6 +14,8 @@ namespace TorsaLia
         public Dictionary<float, int> fLookup;
         public Dictionary<string, int> sLookup;
         public Dictionary<string, int> dLookup;
+        // Jumps of 'break' and 'continue' in the innermost loop, patched when its end is known.
+        public List<int> breaks, continues;
 
         public void AddOp(Op opCode)
         {
@@ -135,6 +137,8 @@ namespace TorsaLia
                         EmitCode(scope, node.sub[i]);
                     }
                 }
+                // A statement context then pops it, a function body keeps it.
+                node.resultType = node.sub.Length > 0 ? node.sub[node.sub.Length - 1].resultType : ValueType.Void;
             }
             else if (node.op == Op.IF)
             {
@@ -157,7 +161,7 @@ namespace TorsaLia
                 int b = op.Count;
                 // Counts bytes after the size operand; an ELSE op and its byte are part of the
                 // 'then' span, so the jump skips past them.
-                int size = (b - a) - 1;
+                int size = b - a;
                 if (size < 0 || size > 255)
                 {
                     throw new Exception("'if' case size out of range.");
@@ -169,7 +173,7 @@ namespace TorsaLia
                 {
                     EmitCodePop(scope, node.rhs);
                     int c = op.Count;
-                    size = (c - b) - 1;
+                    size = c - b;
                     if (size < 0 || size > 255)
                     {
                         throw new Exception("'else' case size out of range.");
@@ -179,7 +183,7 @@ namespace TorsaLia
             }
             else if (node.op == Op.AST_FOR)
             {
-                if (node.sub[1] == null || node.sub[1].resultType != ValueType.Bool)
+                if (node.sub[1] != null && node.sub[1].resultType != ValueType.Bool)
                 {
                     throw new Exception("'for' condition is a non bool value");
                 }
@@ -190,15 +194,20 @@ namespace TorsaLia
                 }
                 // j marks the start of the condition; CONTINUE jumps back there each iteration.
                 int j = op.Count;
-                EmitCode(scope, node.sub[1]);
+                // No condition loops until a break or return.
+                EmitCode(scope, node.sub[1] ?? AstNode.Bool(true));
                 AddOpArg(Op.IF, 0);
                 int a = op.Count;
 
                 // generate the loop body
+                List<int> outerBreaks = breaks, outerContinues = continues;
+                breaks = new List<int>();
+                continues = new List<int>();
                 if (node.sub[3] != null)
                 {
                     EmitCodePop(scope, node.sub[3]);
                 }
+                PatchJumps(continues);
                 // and the post body expression
                 if (node.sub[2] != null)
                 {
@@ -206,16 +215,23 @@ namespace TorsaLia
                 }
                 // The argument is the backward distance from the end of the CONTINUE op to j,
                 // counting the two bytes still to be added.
-                AddOpArg(Op.CONTINUE, op.Count - j - 5);
+                if (op.Count - j + 2 > 255)
+                {
+                    throw new Exception("'for' block size out of range.");
+                }
+                AddOpArg(Op.CONTINUE, op.Count - j + 2);
                 int b = op.Count;
                 // The IF size covers body, post expression and CONTINUE, so a false condition
                 // exits the loop.
-                int size = (b - a) - 1;
+                int size = b - a;
                 if (size < 0 || size > 255)
                 {
                     throw new Exception("'for' block size out of range.");
                 }
                 op[a - 1] = (byte)size;
+                PatchJumps(breaks);
+                breaks = outerBreaks;
+                continues = outerContinues;
             }
             else if (node.op == Op.CALL)
             {
@@ -248,9 +264,17 @@ namespace TorsaLia
             else if (node.op == Op.AST_ELEMENT)
             {
                 EmitElement(scope, node);
-                // A Var base is converted to Array only for an int index, so any non-Object base
-                // reads with A_GET.
-                AddOp(node.lhs.resultType != ValueType.Object ? Op.A_GET : Op.O_GET);
+                // A string key reads an Object (a Var base was converted to one), any other an Array.
+                AddOp(node.rhs.resultType == ValueType.String ? Op.O_GET : Op.A_GET);
+            }
+            else if (node.op == Op.AST_BREAK || node.op == Op.AST_CONTINUE)
+            {
+                if (breaks == null)
+                {
+                    throw new Exception("'break' or 'continue' outside a loop.");
+                }
+                AddOpArg(Op.JUMP, 0);
+                (node.op == Op.AST_BREAK ? breaks : continues).Add(op.Count);
             }
             else if (node.op >= Op.V_TO_I)
             {
@@ -265,7 +289,7 @@ namespace TorsaLia
                     EmitElement(scope, node.lhs);
                     EmitCode(scope, node.rhs);
                     EmitTypeConversion(node.rhs, ValueType.Var);
-                    AddOp(node.lhs.lhs.resultType != ValueType.Object ? Op.A_SET : Op.O_SET);
+                    AddOp(node.lhs.rhs.resultType == ValueType.String ? Op.O_SET : Op.A_SET);
                 }
                 else
                 {
@@ -370,6 +394,18 @@ namespace TorsaLia
             }
         }
 
+        /// <summary>
+        /// Points each JUMP at the current end of code.
+        /// </summary>
+        private void PatchJumps(List<int> jumps) {
+            foreach (int p in jumps) {
+                if (op.Count - p > 255) {
+                    throw new Exception("'break' or 'continue' jump out of range.");
+                }
+                op[p - 1] = (byte)(op.Count - p);
+            }
+        }
+
         private void EmitElement(Scope scope, AstNode node) {
             EmitCode(scope, node.lhs);
             EmitCode(scope, node.rhs);
@@ -396,14 +432,13 @@ namespace TorsaLia
 
         private void FillFunction(Function func) {
             func.op = op.ToArray();
-            // The consts set is created only when an int, float or string constant exists, so a
-            // function calling others with none of those gets no functions array.
+            if( dConst != null && dConst.Count > 0 ) func.functions = dConst.ToArray();
+            // The consts set is created only when an int, float or string constant exists.
             if( (iConst != null && iConst.Count > 0) || (fConst != null && fConst.Count > 0) || (sConst != null && sConst.Count > 0) ){
                 func.consts = new ValueSet();
                 if( iConst != null && iConst.Count > 0 ) func.consts.i = iConst.ToArray();
                 if( fConst != null && fConst.Count > 0 ) func.consts.f = fConst.ToArray();
                 if( sConst != null && sConst.Count > 0 ) func.consts.s = sConst.ToArray();
-                if( dConst != null && dConst.Count > 0 ) func.functions = dConst.ToArray();
             }
         }
 

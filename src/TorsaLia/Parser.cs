@@ -524,7 +524,7 @@ public class Parser
 		Expect(")");
 		var thenNode = ParseStatement();
 		AstNode elseNode = null;
-		if(token[tp] == "else") {
+		if(tp < token.Length && token[tp] == "else") {
 			tp++;
 			elseNode = ParseStatement();
 		}
@@ -711,10 +711,10 @@ public class Parser
 		} else if(token[tp] == "for") {
 			return ParseForStatement();
 		} else if(token[tp] == "break") {
-			// break and continue are not stepped past here, so Expect(";") sees the keyword itself
-			// and throws.
+			tp++;
 			node = AstNode.Simple(Op.AST_BREAK);
 		} else if(token[tp] == "continue") {
+			tp++;
 			node = AstNode.Simple(Op.AST_CONTINUE);
 		} else { // treat as expression node
 			node = ParseExpression(Precedence.None);
