@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
 using System.Linq;
-using Vehicle;
 
 /// <summary>
 /// Static sink for gameplay, purchase and UI events. Most methods send the same event to Google
@@ -285,7 +284,7 @@ public static class Analytics
         GainResource(currency, item.value, "IAP", itemId);
     }
 
-    public static void TrackPowerup(Vehicle.Vehicle.Ability ability)
+    public static void TrackPowerup(Vehicle.Ability ability)
     {
         // Negative ability values are not reported.
         if (ability >= 0)
@@ -295,16 +294,16 @@ public static class Analytics
             // "Track".
             switch (ability)
             {
-                case Vehicle.Vehicle.Ability.LMG:
+                case Vehicle.Ability.LMG:
                     name = "LMG";
                     break;
-                case Vehicle.Vehicle.Ability.Missiles:
+                case Vehicle.Ability.Missiles:
                     name = "Missile";
                     break;
-                case Vehicle.Vehicle.Ability.Shield:
+                case Vehicle.Ability.Shield:
                     name = "Shield";
                     break;
-                case Vehicle.Vehicle.Ability.Armor:
+                case Vehicle.Ability.Armor:
                     name = "Armor";
                     break;
             }
@@ -608,7 +607,7 @@ public static class Analytics
         DraranorAppsFlyer.Event("CoinsForProduct", new Dictionary<string, string>() { { "product", product }, { "action", action } });
     }
 
-    public static void Transaction(string productId, decimal amount, string currency, string receiptPurchaseData, string signature)
+    public static void Transaction(string productId, decimal amount, string currency, string receiptPurchaseData, string signature = null)
     {
         // The incoming amount is scaled down by 10^12 with decimal division. For example,
         // 990000000000 is reported as 0.99.
@@ -774,7 +773,7 @@ public static class Analytics
     {
         // Puts the truncated x in the upper 32 bits and the truncated y in the lower bits. For
         // example, (12.7, 3.2) gives (12 << 32) | 3.
-        long longPosition = ((long)position.x) << 32 | ((long)position.y);
+        long longPosition = ((long)position.x) << 32 | ((uint)(int)position.y);
         var googleAnalytics = GoogleAnalyticsV4.getInstance();
         if (googleAnalytics != null)
             googleAnalytics.LogEvent("VehicleCrash", "Section", section, longPosition);
@@ -810,7 +809,7 @@ public static class Analytics
         DraranorAppsFlyer.Event("Present", new Dictionary<string, string>() { { "Collected", "Coins_" + value } });
     }
 
-    public static void PrizeAwarded(int index, bool Equipped)
+    public static void PrizeAwarded(int index, bool Equipped = true)
     {
         string id = VehicleInfoSet.instance.data[index].id;
         var googleAnalytics = GoogleAnalyticsV4.getInstance();
@@ -824,7 +823,7 @@ public static class Analytics
         DraranorAppsFlyer.Event("Prize_v2", new Dictionary<string, string>() { { "Equipped", Equipped.ToString() }, { "vehicleId", VehicleInfoSet.instance.data[index].id } });
     }
 
-    public static void PrizeCostumeAwarded(int index, bool Equipped)
+    public static void PrizeCostumeAwarded(int index, bool Equipped = true)
     {
         string id = CostumeInfoSet.instance.data[index].GetId();
         var googleAnalytics = GoogleAnalyticsV4.getInstance();

@@ -141,9 +141,9 @@ public class BannerSystem : MonoBehaviour
     /// on a null root. A duplicate ID replaces the map entry but still adds a second copy to the
     /// type list.
     /// </summary>
-    public Banner AddBanner(BannerType type, string ID, Action onClick = null, Func<Banner, bool> isEligible = null)
+    public Banner AddBanner(BannerType type, string ID, Action onClick = null, Func<Banner, bool> isEligibe = null)
     {
-        Banner banner = new Banner(ID, onClick, isEligible);
+        Banner banner = new Banner(ID, onClick, isEligibe);
 
         switch (type)
         {
@@ -308,17 +308,17 @@ public class BannerSystem : MonoBehaviour
         }
 
         // Helper for setting messages and default state
-        public void SetFillState(string onAppearMessage = null, string onConsumeMessage = null)
+        public void SetFillState(string progressText = null, string onConsumeMessage = null)
         {
-            var showOnAppear = (onAppearMessage != null);
+            var showOnAppear = (progressText != null);
             var showOnConsume = (onConsumeMessage != null);
 
             Debug.Log("nemo--BannerSystem--SetFillState--Flag:" + showOnAppear.ToString() + "显示" + showOnConsume.ToString()+"显示文字"+ onAppearTxt.text +"打开文字"+ (onConsumeTxt != null ? onConsumeTxt.text : string.Empty));
             onAppear.SetActive(showOnAppear);
             // This should never happen, but..
-            if (showOnAppear && onAppearMessage != null && onAppearMessage != string.Empty)
+            if (showOnAppear && progressText != null && progressText != string.Empty)
             {
-                onAppearTxt.text = onAppearMessage;
+                onAppearTxt.text = progressText;
             }
 
             if (onConsume != null)

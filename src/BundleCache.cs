@@ -1,4 +1,5 @@
 using android;
+using android.app;
 using System.IO;
 
 using System.Collections;

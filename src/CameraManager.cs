@@ -196,7 +196,7 @@ public CameraSettings[] stateSettings;
    /// </summary>
    void CliffedState ()
    {
-      if (GameManager.instance.currentCrashEffect != GameManager.CrashEffect.None)
+      if (GameManager.instance.currentCrashEffect != CrashEffect.Effect.None)
       {
          return;
       }

@@ -84,10 +84,6 @@ public class CostumeItemInfo : ScriptableObject, ISerializationCallbackReceiver
 		{
 			return Chineization(Translation.Get (id));
 		}
-		set
-		{
-			label=value;
-		}
 	}
 	
 	public bool active

@@ -230,9 +230,7 @@ public class CostumeScreen : TabSelectionScreen {
 		costumeProps.UpdateState(data.specialAbility, data.objectTrail);
 		
 		purchaseStatus.SetActive(false);
-		// This checks vehicle availability with a costume index while the deferred lookup uses the
-		// costume id.
-		if(!GameData.GetVehicleAvailable(index) && StoreManager.IsTransactionDeferred(productIdentifier)){
+		if(!GameData.GetCostumeAvailable(index) && StoreManager.IsTransactionDeferred(productIdentifier)){
 			purchaseStatus.Show(Translation.Get("iap.transactiondeferred"));
 		}
 		lastSet = setIndex;

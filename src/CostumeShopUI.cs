@@ -174,8 +174,6 @@ public class CostumeShopUI : MonoBehaviour
 	}
 
 	private void OnEnable(){
-		// Subscription is paired with the unsubscribe in OnDisable, which is skipped while
-		// ShopManager.exiting is set.
 		StoreManager.TransactionUpdateEvent += OnTransactionUpdate;
 
 		if (!setupComplete) {
@@ -200,10 +198,9 @@ public class CostumeShopUI : MonoBehaviour
 	}
 
 	private void OnDisable(){
+		StoreManager.TransactionUpdateEvent -= OnTransactionUpdate;
 		if (ShopManager.exiting) {return;}
 
-		StoreManager.TransactionUpdateEvent -= OnTransactionUpdate;
-		
 		DisablePreviewRacks();
 	}
 
@@ -609,7 +606,7 @@ public class CostumeShopUI : MonoBehaviour
 				ToggleInspection(false);
 
 				VehicleShopUI.showThisVehicle = vehicleInfo.index;
-				ShopManager.instance.SetState(ShopManager.State.Vehicle);
+				ShopManager.instance.SetState(ShopManager.State.Vehicles);
 			}, viewPack);
 		}
 
@@ -693,7 +690,7 @@ public class CostumeShopUI : MonoBehaviour
 
 			if (index >= 0 && index < CostumeInfoSet.instance.data.Length) {
 				showThisCostume = index;
-				GameManager.instance.LoadShop( ShopManager.State.Costume );
+				GameManager.instance.LoadShop( ShopManager.State.Costumes );
 			}
 		});
 	}

@@ -195,8 +195,7 @@ public class CrashCam : MonoBehaviour
 
       else if (GameManager.instance.playerVehicle.myDriver.starsCreated)
       {
-         // Uses the rested track rate, not a look-at rate.
-         rate = restedTrackRate;
+         rate = restedLookAtRate;
       }
 
 		targetVector = Vector3.Lerp(targetVector, target.position + targetOffset, Time.deltaTime * rate);

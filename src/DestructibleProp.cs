@@ -184,7 +184,7 @@ public class DestructibleProp : MonoBehaviour
 			{
 				particleSystem.GetComponent<ParticleSystemRenderer>().material = es.material;
 			}
-			if (es.sound != AudioManager.SoundPrefab.NONE)
+			if (es.sound != AudioManager.SoundType.NONE)
 			{
 				AudioManager.instance.PlaySoundEffect(es.sound, true, false, es.location);
 			}
@@ -211,16 +211,14 @@ public class DestructibleProp : MonoBehaviour
 				particleSystem.GetComponent<ParticleSystemRenderer>().material = effectsSet.material;
 			}
 			ParticleSystem.VelocityOverLifetimeModule velocityOverLifetime = particleSystem.velocityOverLifetime;
-			// One curve is reused and keeps accumulating, so y also carries the x push and z
-			// carries both before it.
 			ParticleSystem.MinMaxCurve x = default(ParticleSystem.MinMaxCurve);
 			x.constantMax += fromDirection.x * force;
 			velocityOverLifetime.x = x;
-			x.constantMax += 0.5f * force;
+			x.constantMax = 0.5f * force;
 			velocityOverLifetime.y = x;
-			x.constantMax += fromDirection.z * force;
+			x.constantMax = fromDirection.z * force;
 			velocityOverLifetime.z = x;
-			if (effectsSet.sound != AudioManager.SoundPrefab.NONE)
+			if (effectsSet.sound != AudioManager.SoundType.NONE)
 			{
 				AudioManager.instance.PlaySoundEffect(effectsSet.sound, true, false, effectsSet.location);
 			}

@@ -31,11 +31,11 @@ public class DownloadCache
     /// Simply stale entries will be refetched.
     /// 
     /// @param name - name of sub-folder cache will live, (stored in application temp directory)
-    /// @param capacity - max number of entries to hold (-1 for unlimited)
-    public DownloadCache(string name, bool useTemporaryCache, int capacity = -1, bool encrypt = false)
+    /// @param maxCachedFileCount - max number of entries to hold (-1 for unlimited)
+    public DownloadCache(string name, bool useTemporaryCache = true, int maxCachedFileCount = -1, bool encrypt = false)
     {
         this.name = name;
-        this.capacity = capacity;
+        this.capacity = maxCachedFileCount;
         encrypted = encrypt;
         // cachePath always ends in "/", and GetPath and Init build and strip filenames by plain
         // string concatenation against it.
@@ -155,7 +155,7 @@ public class DownloadCache
                     // add ordered list to lru queue
                     foreach (CacheFileInfo cfi in sortedFiles.Values)
                     {
-                        cfi.lruNode = filesLru.AddLast(cfi);
+                        cfi.lruNode = filesLru.AddFirst(cfi);
                     }
                 }
             }
@@ -586,7 +586,7 @@ public class DownloadCache
 
         // Cache-Control overrides to Expires
         string _cacheControl = http.response.GetResponseHeader("Cache-Control");
-        if (_cacheControl != null)
+        if (!string.IsNullOrEmpty(_cacheControl))
         {
             // set from cache-control
             Dictionary<string, string> cacheControl = ParseCacheControl(_cacheControl);
@@ -615,11 +615,11 @@ public class DownloadCache
         }
         // Expires is read only when there is no Cache-Control header, or when Cache-Control
         // allowed caching without giving a max-age.
-        if (_cacheControl == null || (shouldCache && !needValidate))
+        if (string.IsNullOrEmpty(_cacheControl) || (shouldCache && !needValidate))
         {
             // use expires
             string expiry = http.response.GetResponseHeader("Expires");
-            if (expiry != null)
+            if (!string.IsNullOrEmpty(expiry))
             {
                 shouldCache = true;
                 if (DraranorHttp.TryParseDate(expiry, out expires))

@@ -317,7 +317,7 @@ public class DraranorHttp
             {
                 responseStream = httpResponse.GetResponseStream();
                 // Text and JSON are read as UTF-8 into text; other types go into bytes.
-                if (httpResponse.ContentType.StartsWith("text/") || httpResponse.ContentType == "application/json")
+                if (httpResponse.ContentType.StartsWith("text/") || httpResponse.ContentType.StartsWith("application/json"))
                 {
                     using (var streamReader = new StreamReader(responseStream, Encoding.UTF8))
                     {

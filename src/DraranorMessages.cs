@@ -184,6 +184,7 @@ public class DraranorMessages
 		public bool		sdf;		// use sdf-material
 		public Color	color;		// modulate with color
 
+		public ImageInfo(string url) 						: this(url, false) { }
 		public ImageInfo(string url, bool sdf) 				{ this.url = url; this.sdf = sdf; this.color = Color.white; }
 		public ImageInfo(string url, bool sdf, Color color) { this.url = url; this.sdf = sdf; this.color = color; }
 
@@ -247,9 +248,7 @@ public class DraranorMessages
 					if (btn==null) continue;
 					if (btn.TryGetValue("label", out val)) buttons[i].label = val as string;
 					if (btn.TryGetValue("action", out val) && val!=null && val.GetType()==typeof(Dictionary<string, object>)) buttons[i].action = new Action(val as Dictionary<string, object>).Invoke;
-					// The color is read from the popup dictionary, not from the button, so all
-					// buttons share one color.
-					if (dict.TryGetValue("color", out val) && val.GetType()==typeof(string)) buttons[i].color = GetColorFromHex((string)val);
+					if (btn.TryGetValue("color", out val) && val.GetType()==typeof(string)) buttons[i].color = GetColorFromHex((string)val);
 					else buttons[i].color = Color.white;
 				}
 			}

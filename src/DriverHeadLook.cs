@@ -53,7 +53,7 @@ public class DriverHeadLook : MonoBehaviour
 
 		// No target
 		if( target == null )
-			enabled = false;
+		{ enabled = false; return; }
 
 		xForm.LookAt( target );
 	}

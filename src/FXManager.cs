@@ -173,14 +173,13 @@ public class FXManager : MonoBehaviour
 	{
 		var velocityModule = pSystem.velocityOverLifetime;
 		var inheritedVelocity = new ParticleSystem.MinMaxCurve();
-		// The curve is never reset between axes, so y gets x+y added and z gets x+y+z added.
 		inheritedVelocity.constantMax += velocity.x;
 		velocityModule.x = inheritedVelocity;
 
-		inheritedVelocity.constantMax += velocity.y;
+		inheritedVelocity.constantMax = velocity.y;
 		velocityModule.y = inheritedVelocity;
 
-		inheritedVelocity.constantMax += velocity.z;
+		inheritedVelocity.constantMax = velocity.z;
 		velocityModule.z = inheritedVelocity;
 	}
 }

@@ -53,7 +53,7 @@ public class Fader : MonoBehaviour
     }
   }
 
-  public Coroutine FadeIn(float fadeTime, bool fadeSound, Action onComplete = null)
+  public Coroutine FadeIn(float fadeTime, bool fadeSound = false, Action onComplete = null)
   {
     AbortFadeInProgress();
     // Fade-in goes from black (1) to clear (0); fade-out the reverse.

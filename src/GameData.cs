@@ -647,7 +647,7 @@ public class GameData {
             // Excludes costumes that are owned or worn, those with a special ability, those
             // outside the prize pool and those bundled with a vehicle.
             if(GetCostumePurchased(i) || GetCostume(GetDriver()) == i) continue;
-            if(costume.specialAbility != CostumeItemInfo.FliesEnum.DEFAULT) continue;
+            if(costume.specialAbility != CrashEffect.Effect.None) continue;
             if(!costume.available_prizepool) continue;
             if(costume.bundledVehicle != null) continue;
             list.Add(infoSet[i]);
@@ -814,7 +814,7 @@ public class GameData {
         return data != null && data.consumable;
     }
 
-    public static bool ApplyConsumable(string product_id, long quantity) {
+    public static bool ApplyConsumable(string product_id, long quantity = 1) {
         ShopItemDataSet.ShopItemData productdata = ShopItemDataSet.instance.GetItem(product_id);
 
         if(productdata == null) return false;

@@ -426,7 +426,7 @@ public class GameManager : MonoBehaviour {
         }
     }
 
-    public void CreatUIVehicle(int carIndex, bool showCrate)
+    public void CreatUIVehicle(int carIndex, bool showCrate = false)
     {
         currentUIVehicleRoot = Instantiate(
                         UIVehiclePrefab,
@@ -482,7 +482,7 @@ public class GameManager : MonoBehaviour {
         // The cutscene path hides the UI and relies on Cutscene.onCutSceneEnded (subscribed in
         // OnEnable) to call StartGame later; with no cutscene listener, or on a quick restart, the
         // game starts at once.
-        if(!StartScreen.quickRestart && null != onStartCutScene)
+        if(!StartScreen.quickStart && null != onStartCutScene)
         {
             CommonScreen.instance.HideUI();
             GameScreen.instance.HideUI();
@@ -544,10 +544,6 @@ public class GameManager : MonoBehaviour {
         if(reviving)
             HUDManager.instance.GoToScreen(HUDManager.Screen.ReviveStart);
 
-        // reviving is cleared here, so the later !reviving checks always pass; on a revive,
-        // onGameStarted fires again from OnReviveCompleted once the revive screen finishes.
-        reviving = false;
-
         if(PlayerPrefs.GetInt("RecordReplay", 0) != 0)
             ReplayManager.StartRecording(false);
 
@@ -559,6 +555,8 @@ public class GameManager : MonoBehaviour {
 		if (!reviving && !BrakesReplayManager.PlayingReplay() && MissionsSystem.Allowed())
             MissionsSystem.StartRound();
 
+        // On a revive, onGameStarted fires from OnReviveCompleted once the revive screen finishes.
+        reviving = false;
     }
 
     void OnReviveCompleted()

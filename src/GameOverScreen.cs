@@ -403,7 +403,7 @@ public class GameOverScreen : MonoBehaviour
 	void GoToPack(string packID)
 	{
 		StartScreen.showThisPackOnOpen = packID;
-		StartScreen.bShowPackOnOpen = false;
+		StartScreen.bShowPackOnOpen = true;
 		Restart(false);
 	}
 
@@ -618,7 +618,7 @@ public class GameOverScreen : MonoBehaviour
     /// </summary>
     private bool ShouldOfferRevive()
     {
-        bool cond = !CloudSettings.GetBoolean("revives");	// default false
+        bool cond = !CloudSettings.GetBoolean("revives", false);	// default false
         cond |= hasBeenEnabled;	// attempted SetupMain() twice because we were back from Ad
         cond |= GameData.GetTotalCoinCount() < COINS_FOR_REVIVE;
         cond |= reviveAdQueued;
@@ -694,9 +694,7 @@ public class GameOverScreen : MonoBehaviour
 			Analytics.GameOver(travelledDistanceLastRound, wasChallengingReplay);
 
         TimeSpan timeToNextPresent = GameData.TimeToNextPresent();
-        // Only the Minutes part is checked. A wait of exactly 2h00m shows READY!, as does any wait
-        // whose minute part is 0 or less.
-        presentNextRewardText.text = timeToNextPresent.Minutes <= 0 ? "READY!" :
+        presentNextRewardText.text = timeToNextPresent.TotalMinutes < 1 ? "READY!" :
 			Translation.Format("gameoverscreen.tillnextpresent", timeToNextPresent.Hours, timeToNextPresent.Minutes);
 
 		shareMenuRoot = transform.Find("ShareMenu/Dialog/Options");
@@ -1078,7 +1076,7 @@ public class GameOverScreen : MonoBehaviour
 					}
 					else
 					{
-						removeAdsbanner.SetVisibleState(dismissive: true);
+						removeAdsbanner.SetVisibleState(true);
 						isTransacting = false;
 						EnableInteraction(true);
 					}

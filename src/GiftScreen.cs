@@ -119,11 +119,11 @@ public class GiftScreen : MonoBehaviour
 
         Gamepad.SetFirstButtonForNavigation(accept);
 
-        Fader.instance.FadeIn(duration: 0.2f, whiteFlash: false);
+        Fader.instance.FadeIn(0.2f);
 
         if (!GameData.HasInAppPurchasedAnything())
         {
-            BannerAd.ShowBanner();
+            BannerAd.ShowBanner(0, 0);
         }
     }
 

@@ -39,7 +39,7 @@ public class HorizontalPivot : MonoBehaviour {
 				lastTouch = 0;
 			}
 			if (Input.GetMouseButton(0)) {
-				if (!dragRect.GetScreenRect(canvas).Contains(Input.mousePosition)) {
+				if (!dragRect.GetScreenRect(canvas).Contains(new Vector2(Input.mousePosition.x, Screen.height - Input.mousePosition.y))) {
 					return;
 				}
 				holdTimer++;

@@ -311,15 +311,13 @@ public class IAPShopScreen : MonoBehaviour {
             float totalDistance = 0;
 
             for (int i = 0; i < item.packItems.Length; i++) {
-                if (item.packItems [i].type == ShopItemDataSet.ShopItemData.ConsumableType.PACK) {
+                if (item.packItems [i].type == ShopItemDataSet.ShopItemData.ConsumableType.MILES) {
                     totalDistance += item.packItems [i].value;
                 }
             }
 
-            // The shown distance is the pack's own value, not totalDistance; totalDistance only
-            // decides whether anything is shown.
             if (totalDistance > 0)
-                WorldMap.instance.ShowDistanceFromPurchase ((float)item.value, gameObject);
+                WorldMap.instance.ShowDistanceFromPurchase (totalDistance, gameObject);
         }
     }
 

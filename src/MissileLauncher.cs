@@ -40,7 +40,7 @@ public class MissileLauncher : MonoBehaviour
 
     void ToggleLauncher(Vehicle.Ability type, bool isOn)
     {
-        if (type != Vehicle.Ability.Missile)
+        if (type != Vehicle.Ability.Missiles)
         {
             return;
         }

@@ -801,7 +801,7 @@ public class MissionsSystem : MonoBehaviour {
 		private const byte Version = 2;
 
 		public User() {
-			uuid_ = new Guid().ToString("N");
+			uuid_ = Guid.NewGuid().ToString("N");
 
 			stats_ = new Dictionary<string, UserStat>();
 			achs_ = new Dictionary<string, UserAchSet>();
@@ -1949,7 +1949,7 @@ public class MissionsSystem : MonoBehaviour {
 					// see if we already have the max number of missions
 					if (uas.missions_.Count >= achSet.activeCount_ 
 					    || !shouldAssignNewMissions) {
-						return;
+						continue;
 					}
 
 					List<Achievement> poss = new List<Achievement>(achSet.achievements_.Count);

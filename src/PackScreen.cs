@@ -44,7 +44,7 @@ public class PackScreen : MonoBehaviour {
                     label = cInfo.label;
                     specialAbility = cInfo.specialAbility.ToString();
                     bonusCoins = cInfo.bonusCoins;
-                    ItemPreviewSystem.ItemType itemType = cInfo.driver == 0 ? ItemPreviewSystem.ItemType.CostumeSet : ItemPreviewSystem.ItemType.Grandma;
+                    ItemPreviewSystem.ItemType itemType = cInfo.driver == 0 ? ItemPreviewSystem.ItemType.MaleCostume : ItemPreviewSystem.ItemType.FemaleCostume;
                     itemImage = ItemPreviewSystem.instance.CreateItemSprite(itemType, itemIndex, 256);
                     IsUnlocked = delegate () { return GameData.GetCostumeAvailable(itemIndex); };
                     break;
@@ -307,7 +307,7 @@ public class PackScreen : MonoBehaviour {
                     CostumeItemInfo xs = CostumeInfoSet.instance.GetCostume(x.ID);
                     return CostumeInfoSet.instance.GetCostume(y.ID).premium.CompareTo(xs.premium);
                 }
-                return (new System.Collections.CaseInsensitiveComparer()).Compare(y, x);
+                return (new System.Collections.CaseInsensitiveComparer()).Compare(y.ID, x.ID);
             }
         });
 

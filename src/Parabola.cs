@@ -9,10 +9,6 @@ public class Parabola
 {
     public float yDisplacement;
 
-    /// <summary>
-    /// Set only by the constructor; the solver calls pass the public field yDisplacement, not this
-    /// value.
-    /// </summary>
     Nullable<float> _yDisplacement = null;
 
     Nullable<float> _distance = null;
@@ -23,7 +19,7 @@ public class Parabola
 
     public Parabola(float yDisplacement)
     {
-        _yDisplacement = yDisplacement;
+        _yDisplacement = this.yDisplacement = yDisplacement;
     }
 
     public float distance
@@ -68,9 +64,7 @@ public class Parabola
         {
             if (_flightTime == null)
             {
-                // Solves only while no speed has been set; once speed is set, an uncached flight
-                // time reads as zero.
-                if (_angle == null || _yDisplacement == null || _speed != null)
+                if (_angle == null || _yDisplacement == null || _speed == null)
                 {
                     return 0.0f;
                 }
@@ -90,8 +84,7 @@ public class Parabola
     public static float SolveFlightTime(float angle, float yDisplacement, float speed)
     {
         float sin = Mathf.Sin(angle);
-        // The square root takes sin rather than sin squared.
-        return speed * sin / gravity + Mathf.Sqrt(speed * speed * sin + 2 * gravity * yDisplacement) / gravity;
+        return speed * sin / gravity + Mathf.Sqrt(speed * speed * (sin * sin) + 2 * gravity * yDisplacement) / gravity;
     }
 
     public float speed

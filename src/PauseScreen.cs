@@ -134,7 +134,7 @@ public class PauseScreen : MonoBehaviour
         }
 
         GameManager.instance.GameEndProcess();
-        GameManager.instance.Restart(forceLevelOne: false, onlySelectNewLevel: true);
+        GameManager.instance.Restart(false, true);
 
         // Restarting from pause also counts as finishing a second run. The flag is set and saved
         // only once.

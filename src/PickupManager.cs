@@ -92,7 +92,7 @@ public class PickupManager : MonoBehaviour
 			//	Sometimes, not all powers are eligible
 			switch(type) {
 			case PickupType.CrashEffectPickup:
-				if (GameManager.instance.currentCrashEffect != Global.CrashEffect.None) {
+				if (GameManager.instance.currentCrashEffect != CrashEffect.Effect.None) {
 					return false;
 				}
 				break;
@@ -157,6 +157,9 @@ public class PickupManager : MonoBehaviour
 		case PickupType.LauncherPickup:
 			return Vehicle.Ability.Missiles;
 
+		case PickupType.HourglassPickup:
+			return Vehicle.Ability.Hourglass;
+
 		default:
 			return Vehicle.Ability.None;
 		}
@@ -176,6 +179,9 @@ public class PickupManager : MonoBehaviour
 
 		case Vehicle.Ability.Missiles:
 			return PickupType.LauncherPickup;
+
+		case Vehicle.Ability.Hourglass:
+			return PickupType.HourglassPickup;
 
 		default:
 			return PickupType.CoinPickup;
@@ -315,7 +321,7 @@ public class PickupManager : MonoBehaviour
 			float sum = 0f;
 			for (int i=0; i < pickups.Length; i++) {
 				if (eligible[i]) {
-					sum += pickups[i].chance;
+					sum += spawnChances[i];
 				}
 			}
 
@@ -358,7 +364,7 @@ public class PickupManager : MonoBehaviour
 
 
 	/// <summary>
-	/// Coin and hourglass pickups map to no ability, so nothing happens for them here.
+	/// Coin pickups map to no ability, so nothing happens for them here.
 	/// </summary>
 	public static void ApplyPickup(PickupManager.PickupType type, float duration = 0) {
 		Vehicle.Ability ability = PickupManager.VehicleAbilityByPickupType(type);

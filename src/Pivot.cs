@@ -105,7 +105,7 @@ public class Pivot : MonoBehaviour {
 				if (Mathf.Abs(d) < 0.01f) {
 					targetActive[i] = false;
 				} else {
-					v2[i] = d * Time.deltaTime;
+					v2[i] = d * targetSpeed * Time.deltaTime;
 				}
 			} else {
 				// Outside a one-finger drag, auto spin resumes in the last drag direction once the

@@ -207,7 +207,7 @@ public class PowerupSelectPopup : MonoBehaviour
             {
                 if (equipped[i])
                 {
-                    used += (Vehicle.Ability)i;
+                    used += powerupList[i];
                 }
                 // Flags are cleared while the analytics string is built, so the next opening
                 // starts with nothing marked as equipped.

@@ -138,6 +138,7 @@ public class PrizeScreen : MonoBehaviour
 		if (GameData.GetTotalCoinCount() < 200 || (usedPrizeCostumes.Count + usedPrizeCars.Count) == 0)
 		{
 			OnBackPressed();
+			return;
 		}
 
 		prizeScreenSystem.GetComponent<PrizeScreenCameraController>().Init(usedPrizeCars.ToArray(), usedPrizeCostumes.ToArray());

@@ -204,7 +204,7 @@ public class RandomProp : MonoBehaviour
     if (randomScale && !forceArbitrary)
     // scale uniform
     {
-      transform.localScale = Vector3.one* Mathf.Lerp(minScale, maxScale, (float) rng.NextDouble());
+      prop.transform.localScale = Vector3.one* Mathf.Lerp(minScale, maxScale, (float) rng.NextDouble());
     }
     else if (inheritScale)
     {

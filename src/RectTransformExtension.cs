@@ -37,7 +37,7 @@ public static class RectTransformExtension
 	/// <summary>
 	/// Returns a position relative to the canvas pivot, using sizeDelta as the canvas size.
 	/// </summary>
-	public static Vector3 WorldToCanvasPosition(RectTransform canvasRect, Camera camera, Vector3 position)
+	public static Vector3 WorldToCanvasPosition(this RectTransform canvasRect, Camera camera, Vector3 position)
 	{
 		Vector3 pos = camera.WorldToViewportPoint(position);
 		// Viewport 0..1 is scaled to canvas units, e.g. x 0.5 on a 1080-wide canvas gives 540,

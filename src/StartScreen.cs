@@ -152,7 +152,7 @@ public class StartScreen : MonoBehaviour
         TimeSpan timeToPresent = GameData.TimeToNextPresent();
         // Under one minute left counts as ready; otherwise hours and minutes go into the
         // translated countdown.
-        splashUI.transform.Find("Present/Text").GetComponent<Text>().text = timeToPresent.Minutes <= 0 ? Translation.Get("common.ready") : Translation.Format("gameoverscreen.tillnextpresent", timeToPresent.Hours, timeToPresent.Minutes);
+        splashUI.transform.Find("Present/Text").GetComponent<Text>().text = timeToPresent.TotalMinutes < 1 ? Translation.Get("common.ready") : Translation.Format("gameoverscreen.tillnextpresent", timeToPresent.Hours, timeToPresent.Minutes);
         // When the splash was already shown in this session and no quick start is pending, the
         // splash is skipped and the menu opens at once.
         if (!showSplash && !quickStart)

@@ -14,7 +14,8 @@ public class StoreManager : MonoBehaviour, IStoreListener
         Purchased,
         Failed,
         Deferred,
-        Canceled
+        Canceled,
+        None
     }
 
     private class ProductRequest

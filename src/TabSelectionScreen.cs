@@ -402,7 +402,7 @@ public abstract class TabSelectionScreen : MonoBehaviour
 	/// index is the next note slot and is advanced by one; when it reaches the pool size a note is
 	/// created, with slot 0 reusing the scene template instead of a clone.
 	/// </summary>
-	protected void FillTab(ref int index, Sprite sprite, string text, System.Action onTap, Sprite onTapIcon)
+	protected void FillTab(ref int index, Sprite sprite, string text, System.Action onTap = null, Sprite onTapIcon = null)
 	{
 		if (index == infoNotes.Count)
 		{

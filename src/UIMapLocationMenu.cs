@@ -558,9 +558,7 @@ public class UIMapLocationMenu : MonoBehaviour
             if(gameObject.activeSelf)
             {
                 var state = animator.GetCurrentAnimatorStateInfo(0);
-                // The animation is still transitioning while normalizedTime, counted in loops, is
-                // below the state length in seconds.
-                return state.length > animator.GetCurrentAnimatorStateInfo(0).normalizedTime;
+                return 1f > state.normalizedTime;
             }
             else
             {

@@ -134,7 +134,7 @@ public class VehicleAbilityManager : MonoBehaviour {
 
         public override void Activate(int startingArmor) {
             currentArmor = startingArmor;
-            GameManager.SetPropCollisionsEnabled(false);
+            if (!active) GameManager.SetPropCollisionsEnabled(false);
             active = true;
             if (VehicleAbilityManager.onPickupStatusChanged != null) {
                 VehicleAbilityManager.onPickupStatusChanged(type, true);

@@ -314,9 +314,7 @@ public class VehicleGarage : MonoBehaviour
 		VehicleInfo selectedVehicle = this.SelectedVehicle;
 		for (int i = 0; i < this.bookmarkTabs.Count; i++)
 		{
-			// Compares the tab position with the set number, so tabs only line up when sets are
-			// numbered 0,1,2… with none skipped.
-			if (i == this.SelectedVehicle.set)
+			if (this.bookmarkTabs[i].index == this.SelectedVehicle.set)
 			{
 				this.bookmarkTabs[i].animator.SetBool("Active", true);
 				this.bookmarkTabs[i].animator.Play("Active");

@@ -689,7 +689,7 @@ public class VehicleScreen : TabSelectionScreen
 		
 		if (state == StoreManager.SKPaymentTransactionState.Purchased)
 		{
-			TimedTransactionStatus(Translation.Get("iap.purchasesuccessful"));
+			TimedTransactionStatus(Translation.Get("iap.purchasesuccessful"), 2f);
 			GameData.SetVehicle(currentVehicle.index);
 			GameData.Save(false);
 			UpdateState();
@@ -697,7 +697,7 @@ public class VehicleScreen : TabSelectionScreen
 		}
 		else if (state == StoreManager.SKPaymentTransactionState.Failed)
 		{
-			TimedTransactionStatus(Translation.Get("iap.transactionfailed"));
+			TimedTransactionStatus(Translation.Get("iap.transactionfailed"), 2f);
 		}
 	}
 	
@@ -737,7 +737,7 @@ public class VehicleScreen : TabSelectionScreen
 			// Input is re-enabled before the ad, so the screen stays usable if the ad closes
 			// without a reward.
 			EnableInteraction(true);
-			AdMediation.ShowRewardedVideo(OnTrialAdReward, OnTrialAdClosed, "IAP_Store", "Trial");
+			AdMediation.ShowRewardedVideo(OnTrialAdReward, OnTrialAdClosed, "IAP_Store", "Trial", 1);
 		}
 	}
 	

@@ -157,12 +157,11 @@ public class VehicleShopUI : MonoBehaviour
 
     private void OnDisable()
     {
+        StoreManager.TransactionUpdateEvent -= OnTransactionUpdate;
         if (ShopManager.exiting)
         {
             return;
         }
-
-        StoreManager.TransactionUpdateEvent -= OnTransactionUpdate;
 
         DisablePreviewRacks();
     }

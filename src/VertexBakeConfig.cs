@@ -182,7 +182,7 @@ public class VertexBakeConfig : ScriptableObject
 			if(fh == null) return;
 			// Cuts the file back to the last complete record so a partly written record from
 			// before is overwritten.
-			fh.SetLength(endOfCache);
+			if(endOfCache >= 0) fh.SetLength(endOfCache);
 			fh.Seek(0, SeekOrigin.End);
 			binWriter = new BinaryWriter(fh);
 		}

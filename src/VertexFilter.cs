@@ -181,7 +181,7 @@ public class VertexFilter {
 		Vector3[] v = new Vector3[numVertices];
 		Vector3[] n = (channels & VertexChannels.Normals) == 0 ? null : new Vector3[numVertices];
 		Color[] c = (channels & VertexChannels.Colors) == 0 ? null : new Color[numVertices];
-		Vector2[] uv = (channels & VertexChannels.UVs) == 0 ? null : new Vector2[numVertices];
+		Vector2[] uv = (channels & VertexChannels.UV) == 0 ? null : new Vector2[numVertices];
 		int[] ind = new int[numIndices];
 		
 		int vStart = 0;
@@ -382,8 +382,8 @@ public class VertexFilter {
 		
 		int numVertices = 0;
 		
-		foreach (Mesh m in meshes) {
-			numVertices += m.vertexCount;
+		foreach (Mesh mesh in meshes) {
+			numVertices += mesh.vertexCount;
 		}
 		
 		Matrix4x4[][] bindPoseArrays = Array.ConvertAll(meshes, (Mesh mesh) => mesh.bindposes);
@@ -410,7 +410,7 @@ public class VertexFilter {
 		Vector3[] v = new Vector3[numVertices];
 		Vector3[] n = (channels & VertexChannels.Normals) == 0 ? null : new Vector3[numVertices];
 		Color[] c = (channels & VertexChannels.Colors) == 0 ? null : new Color[numVertices];
-		Vector2[] uv = (channels & VertexChannels.UVs) == 0 ? null : new Vector2[numVertices];
+		Vector2[] uv = (channels & VertexChannels.UV) == 0 ? null : new Vector2[numVertices];
 		
 		BoneWeight[] w = new BoneWeight[numVertices];
 		

@@ -66,7 +66,7 @@ public class VerticalPivot : MonoBehaviour {
 			}
 
 			if (Input.GetMouseButton(0)) {
-				if (!dragRect.GetScreenRect(canvas).Contains(Input.mousePosition)) {
+				if (!dragRect.GetScreenRect(canvas).Contains(new Vector2(Input.mousePosition.x, Screen.height - Input.mousePosition.y))) {
 					return;
 				}
 				holdTimer++;

@@ -184,7 +184,7 @@ public class WorldMap : MonoBehaviour
 
 			case MapMilestone.Type.Costume:
 				var costume = CostumeInfoSet.instance.GetData(data.value);
-				var renderType = costume.driver == 0 ? ItemPreviewSystem.ItemType.Boss : ItemPreviewSystem.ItemType.DriverCostume;
+				var renderType = costume.driver == 0 ? ItemPreviewSystem.ItemType.MaleCostume : ItemPreviewSystem.ItemType.FemaleCostume;
 
 				icon  = ItemPreviewSystem.instance.CreateItemSprite(renderType, costume.index);
 				label = costume.label;
@@ -492,7 +492,7 @@ public class WorldMap : MonoBehaviour
 		public void Show(CostumeItemInfo costume, string price)
 		{
 			GetItem = ()=>ItemPreviewSystem.instance.GetPreviewObject(
-				costume.driver == 0 ? ItemPreviewSystem.ItemType.Boss : ItemPreviewSystem.ItemType.DriverCostume,
+				costume.driver == 0 ? ItemPreviewSystem.ItemType.MaleCostume : ItemPreviewSystem.ItemType.FemaleCostume,
 				costume.index);
 
 			// Adjust the camera's default position by how preposterously wide it is.
@@ -792,12 +792,10 @@ public class WorldMap : MonoBehaviour
 				else
 				{
 					idx = idx - numMilesRewards;
-					// For vehicles and costumes idx stays a position inside that band, not the
-					// data index that was added to the pool, and GetData is later called with that
-					// position.
 					if (idx < numVehicles)
 					{
 						type = GiftType.VEHICLE;
+						idx = prizePool[idx + numCoinRewards + numMilesRewards];
 					}
 					else
 					{
@@ -805,6 +803,7 @@ public class WorldMap : MonoBehaviour
 						if (idx < numCostumes)
 						{
 							type = GiftType.COSTUME;
+							idx = prizePool[idx + numCoinRewards + numMilesRewards + numVehicles];
 						}
 						else
 						{
@@ -938,7 +937,7 @@ public class WorldMap : MonoBehaviour
 									i == 0 || i == 1 || // fail, whoever the second driver is
 									GameData.GetCostumePurchased(i) || // fail, purchased costume
 									GameData.GetCostume(GameData.GetDriver()) == i || // fail, equipped driver
-									CostumeInfoSet.instance.GetCostume(i).specialAbility != Vehicle.ItemNoteAbility.None) // cant collect bosses without necessary abilities)
+									CostumeInfoSet.instance.GetCostume(i).specialAbility != CrashEffect.Effect.None) // cant collect bosses without necessary abilities)
 									{
 										return false;
 									}
@@ -952,7 +951,7 @@ public class WorldMap : MonoBehaviour
 									i == 0 || i == 1 || // fail, whoever the second driver is
 									GameData.GetCostumePurchased(i) || // fail, purchased costume
 									GameData.GetCostume(GameData.GetDriver()) == i || // fail, equipped driver
-									CostumeInfoSet.instance.GetCostume(i).specialAbility != Vehicle.ItemNoteAbility.None) // cant collect bosses without necessary abilities)
+									CostumeInfoSet.instance.GetCostume(i).specialAbility != CrashEffect.Effect.None) // cant collect bosses without necessary abilities)
 									{
 										return false;
 									}
@@ -1001,7 +1000,7 @@ public class WorldMap : MonoBehaviour
 							if (i == 0 || i == 1 ||	        // The second driver is the player in every vehicle at this point
 							GameData.GetCostumePurchased(i) || // Already unlocked.
 							GameData.GetCostume(GameData.GetDriver()) == i ||// Already equipped.
-							CostumeInfoSet.instance.GetCostume(i).specialAbility != Vehicle.ItemNoteAbility.None) // bosses are for map rewards only
+							CostumeInfoSet.instance.GetCostume(i).specialAbility != CrashEffect.Effect.None) // bosses are for map rewards only
 							{
 								return false;
 							}
@@ -1015,10 +1014,9 @@ public class WorldMap : MonoBehaviour
 					break;
 			}
 
-			// When there is no gift, onComplete is still called, but the lock set at the start of
-			// Show is not released.
 			if (type == GiftType.NONE)
 			{
+				if (onLockedState != null) onLockedState(false);
 				if (onComplete != null)
 				{
 					onComplete(type);
@@ -1073,7 +1071,7 @@ public class WorldMap : MonoBehaviour
 
 			case GiftType.COSTUME:
 				var costume = CostumeInfoSet.instance.GetData(idx);
-				var renderType = costume.driver == 0 ? ItemPreviewSystem.ItemType.Boss : ItemPreviewSystem.ItemType.DriverCostume;
+				var renderType = costume.driver == 0 ? ItemPreviewSystem.ItemType.MaleCostume : ItemPreviewSystem.ItemType.FemaleCostume;
 
 				icon = ItemPreviewSystem.instance.CreateItemSprite(renderType, costume.index);
 				label = costume.label;
@@ -1560,7 +1558,7 @@ public class WorldMap : MonoBehaviour
 
 			// Once the segment holding the current distance has been found, every later location
 			// is drawn locked with an empty road.
-			mapLocation.SetLocked(farthestUnlockedLocationIndex != -1);
+			mapLocation.SetLocked(farthestUnlockedLocationIndex != -1, false);
 
 			if (farthestUnlockedLocationIndex == -1)
 			{
@@ -2198,10 +2196,7 @@ public class WorldMap : MonoBehaviour
 
 	private static float GetSpeed(float dist)
 	{
-		// The arguments are given as (value, min, max) = (0.25, 1, 350/dist). Mathf.Clamp returns
-		// min whenever 0.25 is below it, so with a 1.0 lower bound the result is 1 for any
-		// distance.
-		return Mathf.Clamp(0.25f, 1.0f, 350f/dist);
+		return Mathf.Clamp(350f/dist, 0.25f, 1.0f);
 	}
 
 	IEnumerator _FocusOnLocation(Vector3 nodePos, Vector3 pinTarget, float zoom)

@@ -1,0 +1,18 @@
+// Stand-in for UnityEngine.Social (Unity engine): forwards to the active platform; by default one that refuses sign-in.
+using System;
+using UnityEngine.SocialPlatforms;
+
+namespace UnityEngine
+{
+    public static class Social
+    {
+        static ISocialPlatform active;
+
+        public static ISocialPlatform Active { get { return active ?? (active = new Local()); } set { active = value; } }
+        public static ILocalUser localUser { get { return Active.localUser; } }
+        public static void ReportProgress(string achievementID, double progress, Action<bool> callback) { Active.ReportProgress(achievementID, progress, callback); }
+        public static void ReportScore(long score, string board, Action<bool> callback) { Active.ReportScore(score, board, callback); }
+        public static void LoadAchievements(Action<IAchievement[]> callback) { Active.LoadAchievements(callback); }
+        public static void ShowAchievementsUI() { Active.ShowAchievementsUI(); }
+    }
+}
