@@ -10,7 +10,8 @@ public class CloudConfig
         Valid, Blacklisted, UpdateRequired
     }
 
-    private const string DEFAULT_MAIN_URI = "https://storage.example/game-config/faily-rider/master.json";
+    // GAME_CONFIG_URI, where set, points the config fetch at another server (a test's, on this machine).
+    private static readonly string DEFAULT_MAIN_URI = Environment.GetEnvironmentVariable("GAME_CONFIG_URI") ?? "https://storage.example/game-config/faily-rider/master.json";
 
     private const string DOWNLOAD_CACHE_NAME = "config";
     private const string MASTER_CACHEFILE_NAME = "master";

@@ -37,7 +37,7 @@ namespace UnityEngine.SocialPlatforms
             public string userName { get { return ""; } }
             public string id { get { return "0"; } }
             public bool authenticated { get { return false; } }
-            public void Authenticate(Action<bool> callback) { if (callback != null) callback(false); }
+            public void Authenticate(Action<bool> callback) { if (callback != null) UnityEngine.Engine.nextFrame.Add(() => callback(false)); }
         }
 
         readonly ILocalUser user = new RefusedUser();

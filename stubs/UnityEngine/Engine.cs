@@ -22,9 +22,18 @@ namespace UnityEngine
             internal Invocation(MonoBehaviour target, string method, float due) { this.target = target; this.method = method; this.due = due; }
         }
         internal static readonly List<Invocation> invokes = new List<Invocation>();
+        // Answers a stand-in service gives a frame later, as a platform answers asynchronously.
+        internal static readonly List<Action> nextFrame = new List<Action>();
 
         internal static void RunInvokes()
         {
+            Action[] answers = nextFrame.ToArray();
+            nextFrame.Clear();
+            foreach (Action a in answers)
+            {
+                try { a(); }
+                catch (Exception e) { EngineLoop.Report(e); }
+            }
             foreach (Invocation i in invokes.ToArray())
             {
                 if (i.target && i.due > Time.time) continue;
@@ -187,6 +196,7 @@ namespace UnityEngine
                 pending.Clear();
                 delayed.Clear();
                 invokes.Clear();
+                nextFrame.Clear();
                 behaviours.Clear();
             }
         }

@@ -81,6 +81,7 @@ namespace UnityEngine
             PlayerPrefs.Reset();
             Resources.Reset();
             Application.Reset();
+            OtherEngineState.Reset();
             Errors.Clear();
             OpenedUrls.Clear();
         }

@@ -20,8 +20,12 @@ namespace UnityEngine
                 return NewAsset(type, doc.RootElement, name);
         }
 
+        // "m_Script" names the asset's class, as a Unity asset file does, when it is a subclass of the field's type.
         static ScriptableObject NewAsset(Type type, JsonElement e, string name)
         {
+            JsonElement script;
+            if (e.ValueKind == JsonValueKind.Object && e.TryGetProperty("m_Script", out script) && script.ValueKind == JsonValueKind.String)
+                type = ScriptType(script.GetString(), type);
             ScriptableObject so = (ScriptableObject)Activator.CreateInstance(type, true);
             so.name = name;
             Fill(so, e);
@@ -29,6 +33,23 @@ namespace UnityEngine
             Messages.Call(so, "Awake");
             Messages.Call(so, "OnEnable");
             return so;
+        }
+
+        static Type ScriptType(string name, Type declared)
+        {
+            foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                Type t = a.GetType(name, false);
+                if (t != null && declared.IsAssignableFrom(t)) return t;
+            }
+            return declared;
+        }
+
+        // Unity makes a serialized class without a parameterless constructor without running one.
+        static object New(Type t)
+        {
+            return t.IsValueType || t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null
+                ? RuntimeHelpers.GetUninitializedObject(t) : Activator.CreateInstance(t, true);
         }
 
         static bool IsEngine(Type t) { return t.Assembly == typeof(Object).Assembly; }
@@ -69,7 +90,7 @@ namespace UnityEngine
             if (t.IsArray) return Array.CreateInstance(t.GetElementType(), 0);
             if (typeof(Object).IsAssignableFrom(t) || typeof(Delegate).IsAssignableFrom(t) || typeof(IDictionary).IsAssignableFrom(t) || t.IsAbstract || t.IsInterface) return null;
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(t);
-            return Cloner.IsSerializable(t) ? Activator.CreateInstance(t, true) : null;
+            return Cloner.IsSerializable(t) ? New(t) : null;
         }
 
         static string Lower(string s) { return s.Length == 0 ? s : char.ToLowerInvariant(s[0]) + s.Substring(1); }
@@ -107,7 +128,7 @@ namespace UnityEngine
                 return list;
             }
             if (v.ValueKind != JsonValueKind.Object || !(Cloner.IsSerializable(type) || IsEngine(type))) return current;
-            object target = current ?? (type.IsValueType ? RuntimeHelpers.GetUninitializedObject(type) : Activator.CreateInstance(type, true));
+            object target = current ?? New(type);
             Fill(target, v);
             return target;
         }

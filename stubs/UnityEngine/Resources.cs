@@ -29,9 +29,11 @@ namespace UnityEngine
         public static Object Load(string path, Type type)
         {
             if (path == null) return null;
-            string key = type.FullName + "|" + path;
+            // A data asset is one object per path, whatever type the caller asks it as (a subclass asset too).
+            bool data = typeof(ScriptableObject).IsAssignableFrom(type) && type != typeof(ScriptableObject);
+            string key = (data ? "asset" : type.FullName) + "|" + path;
             Object cached;
-            if (cache.TryGetValue(key, out cached) && cached) return cached;
+            if (cache.TryGetValue(key, out cached) && cached) return type.IsInstanceOfType(cached) ? cached : null;
             Object asset = Read(path, type);
             if (asset) cache[key] = asset;
             return asset;

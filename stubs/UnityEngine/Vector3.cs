@@ -111,8 +111,6 @@ namespace UnityEngine
             return v - planeNormal * (Dot(v, planeNormal) / sq);
         }
 
-        public static Vector3 Reflect(Vector3 inDirection, Vector3 inNormal) => inDirection - 2f * Dot(inNormal, inDirection) * inNormal;
-
         // Rotates v about the unit axis by angle radians (Rodrigues).
         static Vector3 Rotate(Vector3 v, Vector3 axis, float angle)
         {
