@@ -18,7 +18,7 @@ public class CoinPickup : Pickup
         }
         else if (layer == driverLayer)
         {
-            ghost |= GameManager.instance.playerVehicle.myDriver.isGhost;
+            ghost |= other.GetComponentInParent<Driver>().isGhost;
         }
         else if (layer == hamsterLayer)
         {

@@ -53,13 +53,13 @@ public class CollisionManager : MonoBehaviour {
                 if(vt!=null)
                 {
                     // your vehicle still crashed into the traffic at high speed
-                    if(GameManager.instance.playerVehicle.CouldSurviveHit())
+                    if(myVehicle.CouldSurviveHit())
                     {
                         vt.Crash(true);
                         // Restoring the speed from before the hit lets the player drive on after a
                         // hit they survive.
                         rBody.velocity = velocity;
-                        GameManager.instance.playerVehicle.TakeHit();
+                        myVehicle.TakeHit();
                     } else {
                         vt.Crash(false);
                         myVehicle.Crash(contact.point, rot, false, false );
@@ -69,10 +69,10 @@ public class CollisionManager : MonoBehaviour {
                     myVehicle.Crash(contact.point, rot, false, false );
                 }
             } else {
-                if(vt!=null && GameManager.instance.playerVehicle.CouldSurviveHit())
+                if(vt!=null && myVehicle.CouldSurviveHit())
                 {
                     vt.Crash(true);
-                    GameManager.instance.playerVehicle.TakeHit();
+                    myVehicle.TakeHit();
                 }
                 rBody.velocity = velocity; // you're not actually crashing, but dumping more speed into you would make physics reeeeally sad
             }

@@ -9,15 +9,18 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// Each test starts on an empty engine with a data folder of its own; the config server's
-	/// address points at this machine, where nothing answers.
+	/// Each test starts on an empty engine and an empty data folder (one folder for the run, as the
+	/// game keeps its save path for the process); the config server's address points at this
+	/// machine, where nothing answers.
 	/// </summary>
 	public abstract class EngineTest : IDisposable
 	{
-		protected readonly string dataDir = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+		static readonly string runDir = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+		protected readonly string dataDir = runDir;
 
 		protected EngineTest()
 		{
+			if (Directory.Exists(dataDir)) Directory.Delete(dataDir, true);
 			Environment.SetEnvironmentVariable("GAME_DATA_DIR", dataDir);
 			Environment.SetEnvironmentVariable("GAME_CONFIG_URI", "http://127.0.0.1:9/master.json");
 			EngineLoop.Reset();
@@ -27,7 +30,9 @@ namespace Game.Tests
 		public virtual void Dispose()
 		{
 			EngineLoop.Reset();
-			try { Directory.Delete(dataDir, true); } catch (IOException) { }
+			// A load waits for the saves still queued on Persist's worker, so none lands in the
+			// next test's folder.
+			Persist.LoadDataOrBackup(Path.Combine(dataDir, "none"), null, null, null, false);
 		}
 	}
 }
