@@ -31,10 +31,10 @@ public class ExplosionTrigger : MonoBehaviour
 		}
 		// The vehicle only sets the hazard off when the hit is survivable; otherwise nothing
 		// happens here.
-		if (other.gameObject.layer == vehicleLayer && GameManager.instance.playerVehicle.CouldSurviveHit())
+		if (other.gameObject.layer == vehicleLayer && other.GetComponentInParent<Vehicle>().CouldSurviveHit())
 		{
 			Explode();
-			GameManager.instance.playerVehicle.TakeHit();
+			other.GetComponentInParent<Vehicle>().TakeHit();
 		}
 		else if (other.gameObject.layer == hamsterLayer)
 		{

@@ -50,8 +50,8 @@ public class ThrowingHazardPropProjectile : MonoBehaviour
 		if (colLayer == vehicleLayer)
 		{
 			Rigidbody otherRBody = col.GetComponentInParent<Rigidbody>();
-			// Knockback is applied only when the player vehicle could not survive the hit.
-			if (!GameManager.instance.playerVehicle.CouldSurviveHit())
+			// Knockback is applied only when the vehicle hit could not survive the hit.
+			if (!col.GetComponentInParent<Vehicle>().CouldSurviveHit())
 				otherRBody.AddForce(rBody.velocity.normalized * hitForce, ForceMode.Impulse);
 			Vector3 fxVelocity = otherRBody.velocity;
 			// Burst FX velocity takes the x speed times five and at least 5 upward.
