@@ -190,7 +190,7 @@ public class DraranorHttp
             object timeoutSeconds;
             if (jsonDict.TryGetValue("timeout", out timeoutSeconds))
             {
-                timeout = (int)timeoutSeconds;
+                timeout = Convert.ToInt32(timeoutSeconds);
             }
         }
         if (request == null)

@@ -36,7 +36,9 @@ public class PurchasePacks : ScriptableObject
         get
         {
             // Stays null while the asset is missing, and the load is tried again on each access.
-            return _instance ?? (_instance = Resources.Load<PurchasePacks>(Global.ResourceRoot + "/PurchasePacks"));
+            // Unity's == null, unlike ??, also catches an asset destroyed since it was loaded.
+            if (_instance == null) _instance = Resources.Load<PurchasePacks>(Global.ResourceRoot + "/PurchasePacks");
+            return _instance;
         }
     }
 

@@ -85,7 +85,7 @@ public class VertexFilter {
 					appliedFilters.Add(vfs);
 			}
 		}
-		if (appliedFilters.Count == 0)
+		if (appliedFilters.Count == 0 && !applySnow)
 			return;
 		for (int i = 0; i < colors.Length; i++) {
 			float hue, sat, val;

@@ -23,7 +23,13 @@ namespace UnityEngine
                 map[original] = copy;
                 CopyFields(original, copy, map);
                 copy.name = original.name + "(Clone)";
-                if (copy is ScriptableObject) Engine.RegisterAsset(copy);
+                if (copy is ScriptableObject)
+                {
+                    // A new data asset is enabled as it is made, as Unity does.
+                    Engine.RegisterAsset(copy);
+                    Messages.Call(copy, "Awake");
+                    Messages.Call(copy, "OnEnable");
+                }
                 return copy;
             }
             GameObject root = new GameObject(srcGo.name + "(Clone)", srcGo.transform is RectTransform);

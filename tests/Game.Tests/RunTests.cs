@@ -74,6 +74,8 @@ namespace Game.Tests
 			go.GetComponent<Vehicle>().bGhost = isGhost;
 			Node(go.transform, "Body", typeof(BoxCollider)).layer = Layer("Vehicle");
 			Node(go.transform, "Body/COM");
+			Node(go.transform, "Body/CamTarget");
+			Node(go.transform, "Body/CockpitCameraPosition");
 			Node(go.transform, "Body/CrashTrigger", typeof(BoxCollider), typeof(CrashTrigger));
 			Rider(Node(go.transform, "Body/DriverPosition").transform, isGhost);
 			return go.GetComponent<Vehicle>();
@@ -117,7 +119,29 @@ namespace Game.Tests
 			Node(hudGo.transform, "CrashScreen/EndButton", typeof(Button));
 			Node(hudGo.transform, "CrashScreen/Screenshot", typeof(Button));
 			Node(hudGo.transform, "CrashScreen", typeof(CrashScreen));
+			// The Game screen: one stored-ability button per Vehicle.Ability, the armor row, the pickup name.
+			Transform game = hudGo.transform.Find("GameScreen");
+			for (int i = 0; i < 5; i++)
+			{
+				Node(game, "Root/" + (Vehicle.Ability)i, typeof(OscillatingMover), typeof(Button));
+				Node(game, "Root/" + (Vehicle.Ability)i + "/Fill", typeof(Image));
+				Node(game, "Root/" + (Vehicle.Ability)i + "/Icon", typeof(Image));
+			}
+			Node(game, "Root/ArmorDisplay", typeof(RectTransform));
+			foreach (string path in new[] { "Root/ArmorDisplay/0", "Root/ArmorDisplay/1", "Root/ArmorDisplay/2", "Root/PickupName/Text" })
+				Node(game, path, path.EndsWith("Text") ? typeof(Text) : typeof(Image));
+			Node(game, "Root/PickupName", typeof(Animator));
+			Node(game, "Root/PowerupHint");
+			Node(game, "Pause", typeof(Button));
+			Node(game, "Screenshot", typeof(Button));
+			game.gameObject.AddComponent<GameScreen>();
+			Transform pause = hudGo.transform.Find("PauseScreen");
+			foreach (string path in new[] { "Sound/Image", "Camera/Image", "Resume", "Restart", "Camera", "Sound", "Button_Coin", "Button_Debug", "Button_God", "Button_Gifts" })
+				Node(pause, path, path.EndsWith("Image") ? typeof(Image) : typeof(Button));
+			pause.gameObject.AddComponent<PauseScreen>().cameraPerspectiveBikes = new Sprite[2];
 			hud = hudGo.AddComponent<HUDManager>();
+			Node(null, "TimeScale", typeof(TimeScaleController));
+			Node(null, "Replays", typeof(BrakesReplayManager));
 
 			Transform common = Node(null, "CommonScreen", typeof(Animator)).transform;
 			foreach (string text in new[] { "DriverDistance", "Distance", "ChallengeDistance", "CoinRoot/Coin/Text",
@@ -414,6 +438,347 @@ namespace Game.Tests
 				File.Delete(settings);
 				RemoteSettings.ForceUpdate();
 			}
+		}
+		static void Click(HUDManager hud, string path)
+		{
+			hud.transform.Find(path).GetComponent<Button>().OnPointerClick(null);
+		}
+
+		static void PressKey(KeyCode key)
+		{
+			Input.SetKey(key, true);
+			EngineLoop.Frame();
+			Input.SetKey(key, false);
+			EngineLoop.Frame();
+		}
+
+		[Theory]
+		[InlineData(false)]
+		[InlineData(true)]
+		public void PauseFreezesTheRunAndResumeCarriesOn(bool byBackKey)
+		{
+			BuildRun();
+			car.abilityManager.ActivateAbility(Vehicle.Ability.Shield);
+			EngineLoop.RunFrames(10);
+			float left = car.abilityManager.GetAbilityCurrentDuration(Vehicle.Ability.Shield);
+
+			if (byBackKey)
+				PressKey(KeyCode.Escape);
+			else
+				Click(hud, "GameScreen/Pause");
+			EngineLoop.RunFrames(30);
+
+			Assert.True(GameManager.instance.paused);
+			Assert.Equal(HUDManager.Screen.Pause, hud.GetCurrentScreen());
+			Assert.Equal(0f, Time.timeScale);
+			Assert.True(car.abilityManager.GetAbilityCurrentDuration(Vehicle.Ability.Shield) >= left - 0.05f);
+
+			if (byBackKey)
+				PressKey(KeyCode.Escape);
+			else
+				Click(hud, "PauseScreen/Resume");
+
+			Assert.False(GameManager.instance.paused);
+			Assert.Equal(HUDManager.Screen.Game, hud.GetCurrentScreen());
+			Assert.Equal(1f, Time.timeScale);
+			Assert.Empty(EngineLoop.Errors);
+		}
+
+		[Fact]
+		public void RestartFromPauseCountsTheRunAndReloadsTheScene()
+		{
+			BuildRun();
+			int runs = GameManager.totalRuns;
+			Click(hud, "GameScreen/Pause");
+			Click(hud, "PauseScreen/Restart");
+
+			Assert.Equal(runs + 1, GameManager.totalRuns);
+			Assert.False(GameManager.gameStarted);
+			Assert.True(GameData.GetFlag(GameData.GameFlag.SecondRunComplete));
+			Assert.True(EngineLoop.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex == 2, 60));
+			// The next scene's sky is loaded meanwhile.
+			Assert.True(EngineLoop.RunUntil(() => !SkyboxRenderer.asyncLoadInProgress, 60));
+			Assert.True(car == null);
+			Assert.False(GameManager.muted);
+			Assert.Equal(1f, Time.timeScale);
+			Assert.Empty(EngineLoop.Errors);
+		}
+
+		[Fact]
+		public void HourglassSlowsTimeToHalfThenBringsItBack()
+		{
+			BuildRun();
+			float start = Time.unscaledTime;
+			Touch(Spawn(PickupType.HourglassPickup), car);
+
+			Assert.True(EngineLoop.RunUntil(() => Time.timeScale == 0.5f, 120));
+			Assert.InRange(Time.unscaledTime - start, 0.9f, 1.2f);
+			Assert.True(EngineLoop.RunUntil(() => !car.abilityManager.IsAbilityActive(Vehicle.Ability.Hourglass), 1000));
+			Assert.InRange(Time.unscaledTime - start, 6f, 6.2f);
+			EngineLoop.Frame();
+			Assert.Equal(1f, Time.timeScale);
+			Assert.Empty(EngineLoop.Errors);
+		}
+
+		[Fact]
+		public void HoldingTheSlowButtonSlowsTimeUntilReleased()
+		{
+			BuildRun();
+			TimeControlButton slow = new GameObject("Slow").AddComponent<TimeControlButton>();
+			slow.direction = TimeControlButton.Direction.Slow;
+
+			slow.OnPointerDown(null);
+			EngineLoop.RunFrames(60);
+			Assert.InRange(Time.timeScale, 0.2f, 0.25f);
+
+			slow.OnPointerUp(null);
+			EngineLoop.Frame();
+			Assert.Equal(1f, Time.timeScale);
+			Assert.Empty(EngineLoop.Errors);
+		}
+
+		[Theory]
+		[InlineData(false)]
+		[InlineData(true)]
+		public void ScreenshotModeFreezesTimeThenReturnsToItsScreen(bool afterCrash)
+		{
+			BuildRun();
+			if (afterCrash)
+				HitGround(car);
+			HUDManager.Screen before = hud.GetCurrentScreen();
+
+			GameManager.instance.ScreenshotMode();
+			EngineLoop.Frame();
+			Assert.Equal(HUDManager.Screen.Screenshot, hud.GetCurrentScreen());
+			Assert.Equal(0f, Time.timeScale);
+
+			GameManager.instance.ScreenshotMode();
+			EngineLoop.Frame();
+			Assert.Equal(before, hud.GetCurrentScreen());
+			Assert.Equal(1f, Time.timeScale);
+			Assert.Empty(EngineLoop.Errors);
+		}
+
+		[Theory]
+		[InlineData("Body", true)]
+		[InlineData("Body/DriverPosition/Rider/Chest", false)]
+		public void FallingOffACliffEndsTheDriveOnlyForTheCar(string part, bool carCliffed)
+		{
+			BuildRun();
+			Touch(Spawn(PickupType.HourglassPickup), car);
+			GameObject zone = new GameObject("CliffZone", typeof(BoxCollider), typeof(CliffCamZone));
+			zone.SendMessage("OnTriggerEnter", car.transform.Find(part).GetComponent<Collider>());
+
+			Assert.Equal(carCliffed, car.cliffed);
+			Assert.Equal(!carCliffed, car.myDriver.cliffed);
+			Assert.Equal(carCliffed ? HUDManager.Screen.Crashed : HUDManager.Screen.Game, hud.GetCurrentScreen());
+			Assert.Equal(!carCliffed, TimeScaleController.instance.slowTimeMode);
+			Assert.Empty(EngineLoop.Errors);
+		}
+
+		[Fact]
+		public void AStoredPowerUpBoughtInTheShopIsFiredFromItsButtonAndSpent()
+		{
+			BuildRun();
+			GameData.AddLMGsFromPurchases(1);
+			car.abilityManager.SetIAPItemDuration(Vehicle.Ability.LMG);
+			car.abilityManager.SetupAbilities();
+			EngineLoop.Frame();
+			Assert.True(hud.transform.Find("GameScreen/Root/LMG").gameObject.activeSelf);
+			Assert.False(car.abilityManager.IsAbilityActive(Vehicle.Ability.LMG));
+
+			Click(hud, "GameScreen/Root/LMG");
+
+			Assert.True(car.abilityManager.IsAbilityActive(Vehicle.Ability.LMG));
+			Assert.Equal(10f, car.abilityManager.GetAbilityDuration(Vehicle.Ability.LMG));
+			Assert.Equal(0, GameData.GetTotalLMGCount());
+			Assert.False(car.abilityManager.HasStoredAbility((int)Vehicle.Ability.LMG));
+			Assert.Empty(EngineLoop.Errors);
+		}
+
+		[Fact]
+		public void TrackRulesPickByWeightAndByState()
+		{
+			GenerationRules rules = new GenerationRules();
+			rules.Parse("# test\nLevel [snowy]\n\t(snow) Ice:2\n\tRoad:1-3 -Turn\n\nRoad\n\t%3 Flat\n\t%1 Bump\n", "test");
+
+			Assert.True(rules.TryGetRule("Level", out ProductionRule level));
+			Assert.Equal(rules.GetModeFlags(new[] { "snowy" }).requirements, level.mode);
+			SymbolRange ice = level.GetProduction(0f, rules.GetLogicState(new[] { "snow" }))[0];
+			Assert.Equal(("Ice", 2, 2), (ice.symbol, ice.min, ice.max));
+			SymbolRange[] plain = level.GetProduction(0f, 0);
+			Assert.Equal(("Road", 1, 3), (plain[0].symbol, plain[0].min, plain[0].max));
+			Assert.Equal("-Turn", plain[1].symbol);
+
+			Assert.True(rules.TryGetRule("Road", out ProductionRule road));
+			Assert.Equal("Flat", road.GetProduction(0.7f, 0)[0].symbol);
+			Assert.Equal("Bump", road.GetProduction(0.8f, 0)[0].symbol);
+			Assert.Equal(new HashSet<string> { "Ice", "-Turn", "Flat", "Bump" }, rules.GetTerminalSymbolsSet());
+		}
+
+		[Fact]
+		public void AReplaysRulesHashesRoundTripAndOnlyKnownRulesVerify()
+		{
+			string path = Global.ResourceRoot + "/rules";
+			GenerationRules rules = GenerationRules.FromResource(path);
+			WorldBuilderRecordingInfo info = new WorldBuilderRecordingInfo
+				{ seed = 42, rulesHash = rules.hash, propRulesHash = GenerationRules.FromResource(Global.ResourceRoot + "/prop_rules").hash };
+			MemoryStream stream = new MemoryStream();
+			info.Write(new BinaryWriter(stream));
+			stream.Position = 0;
+			WorldBuilderRecordingInfo read = new WorldBuilderRecordingInfo();
+			read.Read(new BinaryReader(stream));
+
+			Assert.Equal((42, info.rulesHash, info.propRulesHash), (read.seed, read.rulesHash, read.propRulesHash));
+			Assert.True(read.VerifyRulesCanLoad());
+			read.rulesHash = new string('0', 32);
+			Assert.False(read.VerifyRulesCanLoad());
+			Assert.Equal(rules.hash, GenerationRules.FromResource(path, read.rulesHash).hash);
+		}
+
+		[Fact]
+		public void ALaunchVelocityLandsOnItsTarget()
+		{
+			Vector3 v = Parabola.FindLaunchVelocity(Vector3.zero, new Vector3(10f, 0f, 0f), 45f);
+			float flight = 2f * v.y / -Physics.gravity.y;
+
+			Assert.Equal(v.x, v.y, 3);
+			Assert.Equal(10f, v.x * flight, 2);
+			Assert.Equal(0f, v.z, 3);
+		}
+
+		[Theory]
+		[InlineData(25f, 270f)]
+		[InlineData(80f, 180f)]
+		public void TheSpeedoNeedleFollowsTheCarsSpeed(float speed, float angle)
+		{
+			BuildRun();
+			SpeedoNeedle needle = new GameObject("Needle", typeof(RectTransform)).AddComponent<SpeedoNeedle>();
+			needle.peakVelocity = 50f;
+			needle.needleMax = -180f;
+			car.rBody.isKinematic = true;
+			car.rBody.velocity = new Vector3(0f, 0f, speed);
+
+			EngineLoop.Frame();
+
+			Assert.Equal(angle, needle.transform.localEulerAngles.z, 1);
+		}
+		// The run's start as the map's Go button makes it: the cameras come from their prefab.
+		void StartRun()
+		{
+			GameObject rig = Node(prefabs, "CameraRig");
+			Node(rig.transform, "Camera", typeof(Camera), typeof(CameraNoise));
+			Node(rig.transform, "CrashCam", typeof(Camera), typeof(CrashCam));
+			Node(rig.transform, "Cockpit", typeof(Camera), typeof(Lookat), typeof(DynamicFOV));
+			CameraManager cameras = rig.AddComponent<CameraManager>();
+			cameras.crashCam = rig.transform.Find("CrashCam").gameObject;
+			cameras.cockpitCam = rig.transform.Find("Cockpit").gameObject;
+			cameras.cockpitCam.SetActive(false);
+			cameras.stateSettings = new[] { new CameraManager.CameraSettings() };
+			GameManager.instance.cameraManagerPrefab = rig;
+			GameManager.instance.worldBuilder = world.gameObject;
+			// Coming back from the reload a changed selection makes, which skips the intro cutscene.
+			StartScreen.quickStart = true;
+			try
+			{
+				GameManager.TriggerGameStart();
+			}
+			finally
+			{
+				StartScreen.quickStart = false;
+			}
+		}
+
+		[Fact]
+		public void GoStartsTheRunWithTheCarMovingAndTheCamerasFollowing()
+		{
+			BuildRun();
+			StartRun();
+			EngineLoop.RunFrames(2);
+
+			Assert.True(GameManager.gameStarted);
+			Assert.False(GameManager.introMode);
+			Assert.Equal(HUDManager.Screen.Game, hud.GetCurrentScreen());
+			Assert.Same(car, CameraManager.instance.myVehicle);
+			Assert.NotNull(world.GetLastSection());
+			Assert.InRange(car.rBody.velocity.magnitude, 20f, 28f);
+			Assert.Empty(EngineLoop.Errors);
+		}
+		[Fact]
+		public void TheCameraButtonSwitchesToTheCockpitAndBackAndKeepsTheChoice()
+		{
+			BuildRun();
+			StartRun();
+			EngineLoop.Frame();
+			int changes = 0;
+			Action count = () => changes++;
+			CameraManager.onCameraChanged += count;
+			try
+			{
+				Click(hud, "GameScreen/Pause");
+				EngineLoop.Frame();
+				Click(hud, "PauseScreen/Camera");
+				EngineLoop.RunFrames(2);
+				Assert.True(CameraManager.instance.cockpit);
+				Assert.Equal(1, PlayerPrefs.GetInt("CockpitView"));
+				Assert.False(car.myDriver.head.gameObject.activeSelf);
+				Assert.Same(CameraManager.instance.cockpitCam.transform, CameraManager.instance.activeCameraTransform);
+
+				Click(hud, "PauseScreen/Camera");
+				Assert.False(CameraManager.instance.cockpit);
+				Assert.Equal(0, PlayerPrefs.GetInt("CockpitView"));
+				Assert.True(car.myDriver.head.gameObject.activeSelf);
+				Assert.Equal(2, changes);
+			}
+			finally
+			{
+				CameraManager.onCameraChanged -= count;
+			}
+			Assert.Empty(EngineLoop.Errors);
+		}
+
+		[Fact]
+		public void GoAfterChangingTheThemeReloadsTheSceneFirst()
+		{
+			BuildRun();
+			ThemeInfo.SetTheme(1);
+			try
+			{
+				GameManager.TriggerGameStart();
+				Assert.True(StartScreen.quickStart);
+				Assert.False(GameManager.gameStarted);
+				EngineLoop.Frame();
+				Assert.Equal(2, UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex);
+				Assert.True(EngineLoop.RunUntil(() => !SkyboxRenderer.asyncLoadInProgress, 60));
+			}
+			finally
+			{
+				StartScreen.quickStart = false;
+				ThemeInfo.SetTheme(0);
+			}
+			Assert.Empty(EngineLoop.Errors);
+		}
+		[Theory]
+		[InlineData(true)]
+		[InlineData(false)]
+		public void ATreeBreaksOnlyWhenTheCarCanTakeTheHit(bool armored)
+		{
+			BuildRun();
+			if (armored)
+				car.abilityManager.ActivateAbility(Vehicle.Ability.Armor);
+			GameObject tree = new GameObject("Tree");
+			GameObject trunk = new GameObject("Trunk", typeof(BoxCollider));
+			trunk.transform.SetParent(tree.transform, false);
+			DestructibleProp prop = trunk.AddComponent<DestructibleProp>();
+			prop.isTree = prop.canStopCar = true;
+			prop.effects = new EffectsSet[0];
+
+			trunk.SendMessage("OnTriggerEnter", car.transform.Find("Body").GetComponent<Collider>());
+
+			Assert.Equal(!armored, tree.activeSelf);
+			Assert.Equal(0, car.abilityManager.GetCurrentArmorPoints());
+			Assert.False(car.crashed);
+			Assert.Empty(EngineLoop.Errors);
 		}
 	}
 }

@@ -107,6 +107,9 @@ namespace Game.Tests
 			MissionsSystem.onMissionCompleteNotification += onCompleted;
 			try
 			{
+				// Completions an earlier test left waiting for a handler (a static queue) go first.
+				MissionsSystem.DoPendingMissionCompletes();
+				completed.Clear();
 				MissionsSystem.RefreshActiveMissions(true);
 				Assert.Equal(2, MissionsSystem.GetAssignedMissionsRemaining());
 
