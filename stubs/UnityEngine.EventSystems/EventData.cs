@@ -3,9 +3,7 @@ namespace UnityEngine.EventSystems
 {
     public enum MoveDirection { Left = 0, Up = 1, Right = 2, Down = 3, None = 4 }
 
-    public abstract class AbstractEventData { }
-
-    public class BaseEventData : AbstractEventData
+    public class BaseEventData
     {
         public BaseEventData(EventSystem eventSystem) { this.eventSystem = eventSystem; }
         public EventSystem eventSystem { get; private set; }

@@ -20,9 +20,9 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequestAsyncOperation : AsyncOperation
     {
-        internal UnityWebRequestAsyncOperation(UnityWebRequest request) { webRequest = request; }
-        public UnityWebRequest webRequest { get; }
-        internal override bool IsDone() { return webRequest.isDone; }
+        readonly UnityWebRequest request;
+        internal UnityWebRequestAsyncOperation(UnityWebRequest request) { this.request = request; }
+        internal override bool IsDone() { return request.isDone; }
     }
 
     public class UnityWebRequest : IDisposable
@@ -45,10 +45,8 @@ namespace UnityEngine.Networking
         public string url { get; set; }
         public string method { get; set; }
         public DownloadHandler downloadHandler { get; set; }
-        public long responseCode { get; private set; }
         public string error { get; private set; }
         public bool isNetworkError { get; private set; }
-        public bool isHttpError { get; private set; }
         public bool isDone { get { return finished; } }
 
         public static UnityWebRequest Post(string uri, WWWForm formData)
@@ -75,7 +73,7 @@ namespace UnityEngine.Networking
             {
                 Uri uri;
                 if (!Uri.TryCreate(url, UriKind.Absolute, out uri)) Fail("Unable to parse the URL: " + url);
-                else if (uri.IsFile) Received(200, File.ReadAllBytes(uri.LocalPath));
+                else if (uri.IsFile) Received(File.ReadAllBytes(uri.LocalPath));
                 else if (uri.Scheme != "http" && uri.Scheme != "https") Fail("Unsupported protocol: " + uri.Scheme);
                 else
                 {
@@ -87,12 +85,8 @@ namespace UnityEngine.Networking
                         using (HttpResponseMessage res = await client.SendAsync(m, cancel.Token).ConfigureAwait(false))
                         {
                             byte[] data = await res.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
-                            Received((long)res.StatusCode, data);
-                            if (responseCode >= 400)
-                            {
-                                isHttpError = true;
-                                error = "HTTP/1.1 " + responseCode + " " + res.ReasonPhrase;
-                            }
+                            Received(data);
+                            if ((int)res.StatusCode >= 400) error = "HTTP/1.1 " + (int)res.StatusCode + " " + res.ReasonPhrase;
                         }
                     }
                 }
@@ -104,9 +98,8 @@ namespace UnityEngine.Networking
             finished = true;
         }
 
-        void Received(long code, byte[] data)
+        void Received(byte[] data)
         {
-            responseCode = code;
             if (downloadHandler != null) downloadHandler.bytes = data;
         }
 

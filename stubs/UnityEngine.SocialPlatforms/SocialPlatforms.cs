@@ -3,13 +3,7 @@ using System;
 
 namespace UnityEngine.SocialPlatforms
 {
-    public interface IUserProfile
-    {
-        string userName { get; }
-        string id { get; }
-    }
-
-    public interface ILocalUser : IUserProfile
+    public interface ILocalUser
     {
         void Authenticate(Action<bool> callback);
         bool authenticated { get; }
@@ -34,8 +28,6 @@ namespace UnityEngine.SocialPlatforms
     {
         sealed class RefusedUser : ILocalUser
         {
-            public string userName { get { return ""; } }
-            public string id { get { return "0"; } }
             public bool authenticated { get { return false; } }
             public void Authenticate(Action<bool> callback) { if (callback != null) UnityEngine.Engine.nextFrame.Add(() => callback(false)); }
         }

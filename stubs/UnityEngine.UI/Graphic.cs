@@ -13,12 +13,11 @@ namespace UnityEngine.UI
         public RectTransform rectTransform { get { return GetComponent<RectTransform>(); } }
         public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
 
-        public static Material defaultMaterial
+        public virtual Material material
         {
-            get { return defaultGraphicMaterial ?? (defaultGraphicMaterial = new Material(Shader.Find("UI/Default"))); }
+            get { return assigned != null ? assigned : defaultGraphicMaterial ?? (defaultGraphicMaterial = new Material(Shader.Find("UI/Default"))); }
+            set { assigned = value; }
         }
-
-        public virtual Material material { get { return assigned != null ? assigned : defaultMaterial; } set { assigned = value; } }
 
         protected static void SetSize(Graphic g, float width, float height)
         {

@@ -20,7 +20,6 @@ namespace UnityEngine.UI
         public bool vertical { get; set; } = true;
         public MovementType movementType { get; set; } = MovementType.Elastic;
         public Vector2 velocity { get; set; }
-        public Scrollbar horizontalScrollbar { get; set; }
         public Scrollbar verticalScrollbar { get; set; }
         public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
         public bool dragging { get; private set; }
@@ -32,7 +31,6 @@ namespace UnityEngine.UI
             {
                 if (value == position) return;
                 position = value;
-                if (horizontalScrollbar != null) horizontalScrollbar.value = value.x;
                 if (verticalScrollbar != null) verticalScrollbar.value = value.y;
                 onValueChanged.Invoke(value);
             }
@@ -43,6 +41,5 @@ namespace UnityEngine.UI
         public virtual void OnBeginDrag(PointerEventData eventData) { if (IsActive()) { dragging = true; velocity = Vector2.zero; } }
         public virtual void OnDrag(PointerEventData eventData) { }
         public virtual void OnEndDrag(PointerEventData eventData) { dragging = false; }
-        public virtual void StopMovement() { velocity = Vector2.zero; }
     }
 }

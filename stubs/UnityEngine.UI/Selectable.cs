@@ -15,16 +15,13 @@ namespace UnityEngine.UI
         public Selectable selectOnDown { get; set; }
         public Selectable selectOnLeft { get; set; }
         public Selectable selectOnRight { get; set; }
-
-        public static Navigation defaultNavigation { get { return new Navigation { mode = Mode.Automatic }; } }
     }
 
-    public class Selectable : UIBehaviour, IMoveHandler, ISelectHandler, IDeselectHandler
+    public class Selectable : UIBehaviour, IMoveHandler
     {
         public bool interactable { get; set; } = true;
-        public Navigation navigation { get; set; } = Navigation.defaultNavigation;
+        public Navigation navigation { get; set; } = new Navigation { mode = Navigation.Mode.Automatic };
         public Animator animator { get { return GetComponent<Animator>(); } }
-        public bool hasSelection { get; private set; }
 
         // As Unity: not interactable when a parent CanvasGroup is not.
         public virtual bool IsInteractable()
@@ -42,9 +39,6 @@ namespace UnityEngine.UI
             if (es == null || es.alreadySelecting) return;
             es.SetSelectedGameObject(gameObject);
         }
-
-        public virtual void OnSelect(BaseEventData eventData) { hasSelection = true; }
-        public virtual void OnDeselect(BaseEventData eventData) { hasSelection = false; }
 
         // Follows explicit navigation links; other modes would search the layout, which is not modelled.
         public virtual void OnMove(AxisEventData eventData)

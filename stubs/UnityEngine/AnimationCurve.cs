@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine.AnimationCurve and UnityEngine.Keyframe (Unity engine).
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -17,8 +16,8 @@ namespace UnityEngine
 
         public float time { get { return m_Time; } set { m_Time = value; } }
         public float value { get { return m_Value; } set { m_Value = value; } }
-        public float inTangent { get { return m_InTangent; } set { m_InTangent = value; } }
-        public float outTangent { get { return m_OutTangent; } set { m_OutTangent = value; } }
+        public float inTangent { get { return m_InTangent; } }
+        public float outTangent { get { return m_OutTangent; } }
     }
 
     [Serializable]
@@ -52,49 +51,7 @@ namespace UnityEngine
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, slope), new Keyframe(timeEnd, valueEnd, slope, 0f));
         }
 
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
-        }
-
         public static AnimationCurve Constant(float timeStart, float timeEnd, float value) => Linear(timeStart, value, timeEnd, value);
-
-        // Inserts in time order; -1 when a key already sits at that time.
-        public int AddKey(Keyframe key)
-        {
-            List<Keyframe> list = new List<Keyframe>(Curve);
-            int i = 0;
-            while (i < list.Count && list[i].time < key.time) i++;
-            if (i < list.Count && list[i].time == key.time) return -1;
-            list.Insert(i, key);
-            m_Curve = list.ToArray();
-            return i;
-        }
-
-        // A key added by time and value gets a smooth tangent from its neighbours.
-        public int AddKey(float time, float value)
-        {
-            int i = AddKey(new Keyframe(time, value));
-            if (i < 0) return i;
-            Keyframe[] k = m_Curve;
-            float slope = 0f;
-            if (k.Length > 1)
-            {
-                Keyframe a = k[Math.Max(0, i - 1)], b = k[Math.Min(k.Length - 1, i + 1)];
-                slope = (b.value - a.value) / (b.time - a.time);
-            }
-            k[i].inTangent = slope;
-            k[i].outTangent = slope;
-            return i;
-        }
-
-        public void RemoveKey(int index)
-        {
-            List<Keyframe> list = new List<Keyframe>(Curve);
-            list.RemoveAt(index);
-            m_Curve = list.ToArray();
-        }
 
         // Cubic Hermite between the two keys around time; clamped to the end values outside.
         public float Evaluate(float time)

@@ -10,10 +10,8 @@ namespace UnityEngine
 
     public struct AnimatorStateInfo
     {
-        public int shortNameHash { get; internal set; }
         public float length { get; internal set; }
         public float normalizedTime { get; internal set; }
-        public bool IsName(string name) { return Animator.StringToHash(name) == shortNameHash; }
     }
 
     public class Animator : Behaviour
@@ -23,7 +21,6 @@ namespace UnityEngine
 
         Dictionary<int, float> floats = new Dictionary<int, float>();
         Dictionary<int, bool> bools = new Dictionary<int, bool>();
-        int state;
         float stateStart;
         int owner;
 
@@ -55,13 +52,12 @@ namespace UnityEngine
 
         public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity)
         {
-            state = StringToHash(stateName);
             stateStart = Time.time - (float.IsInfinity(normalizedTime) ? 0f : normalizedTime * StateLength);
         }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
-            return new AnimatorStateInfo { shortNameHash = state, length = StateLength, normalizedTime = (Time.time - stateStart) / StateLength };
+            return new AnimatorStateInfo { length = StateLength, normalizedTime = (Time.time - stateStart) / StateLength };
         }
 
         // A copied animator (Instantiate) gets parameter tables of its own.

@@ -6,8 +6,7 @@ namespace UnityEngine
 {
     public sealed class AssetBundleCreateRequest : AsyncOperation
     {
-        internal AssetBundleCreateRequest(AssetBundle bundle) { assetBundle = bundle; done = true; }
-        public AssetBundle assetBundle { get; }
+        internal AssetBundleCreateRequest() { done = true; }
     }
 
     public sealed class AssetBundle : Object
@@ -22,7 +21,7 @@ namespace UnityEngine
             return null;
         }
 
-        public static AssetBundleCreateRequest LoadFromFileAsync(string path) { return new AssetBundleCreateRequest(LoadFromFile(path)); }
+        public static AssetBundleCreateRequest LoadFromFileAsync(string path) { LoadFromFile(path); return new AssetBundleCreateRequest(); }
 
         public T LoadAsset<T>(string name) where T : Object { return null; }
         public T[] LoadAllAssets<T>() where T : Object { return new T[0]; }

@@ -19,14 +19,11 @@ namespace UnityEngine
         public GradientAlphaKey(float alpha, float time) { this.alpha = alpha; this.time = time; }
     }
 
-    public enum GradientMode { Blend = 0, Fixed = 1 }
-
     [Serializable]
     public class Gradient
     {
         [SerializeField] GradientColorKey[] m_ColorKeys;
         [SerializeField] GradientAlphaKey[] m_AlphaKeys;
-        public GradientMode mode;
 
         public Gradient()
         {
@@ -62,7 +59,7 @@ namespace UnityEngine
                 int i = Find(ck.Length, j => ck[j].time, time);
                 if (i < 0) c = ck[0].color;
                 else if (i >= ck.Length - 1) c = ck[ck.Length - 1].color;
-                else c = mode == GradientMode.Fixed ? ck[i + 1].color : Color.LerpUnclamped(ck[i].color, ck[i + 1].color, Frac(ck[i].time, ck[i + 1].time, time));
+                else c = Color.LerpUnclamped(ck[i].color, ck[i + 1].color, Frac(ck[i].time, ck[i + 1].time, time));
             }
             float alpha = 1f;
             GradientAlphaKey[] ak = m_AlphaKeys ?? new GradientAlphaKey[0];
@@ -71,7 +68,7 @@ namespace UnityEngine
                 int i = Find(ak.Length, j => ak[j].time, time);
                 if (i < 0) alpha = ak[0].alpha;
                 else if (i >= ak.Length - 1) alpha = ak[ak.Length - 1].alpha;
-                else alpha = mode == GradientMode.Fixed ? ak[i + 1].alpha : Mathf.LerpUnclamped(ak[i].alpha, ak[i + 1].alpha, Frac(ak[i].time, ak[i + 1].time, time));
+                else alpha = Mathf.LerpUnclamped(ak[i].alpha, ak[i + 1].alpha, Frac(ak[i].time, ak[i + 1].time, time));
             }
             c.a = alpha;
             return c;

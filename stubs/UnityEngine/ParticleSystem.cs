@@ -40,7 +40,6 @@ namespace UnityEngine
         public struct MinMaxGradient
         {
             public MinMaxGradient(Color color) { colorMin = colorMax = color; }
-            public MinMaxGradient(Color min, Color max) { colorMin = min; colorMax = max; }
             public Color colorMin;
             public Color colorMax;
             public Color color { get { return colorMax; } set { colorMax = value; } }

@@ -7,7 +7,7 @@ namespace UnityEngine
     [Serializable]
     public struct Quaternion : IEquatable<Quaternion>
     {
-        public const float kEpsilon = 1E-06f;
+        const float kEpsilon = 1E-06f;
         public float x;
         public float y;
         public float z;
@@ -40,9 +40,8 @@ namespace UnityEngine
         public void Set(float newX, float newY, float newZ, float newW) { x = newX; y = newY; z = newZ; w = newW; }
 
         public Quaternion normalized => Normalize(this);
-        public void Normalize() { this = Normalize(this); }
 
-        public static Quaternion Normalize(Quaternion q)
+        static Quaternion Normalize(Quaternion q)
         {
             float m = (float)Math.Sqrt(Dot(q, q));
             if (m < Mathf.Epsilon) return identity;
@@ -183,7 +182,7 @@ namespace UnityEngine
 
         public static Quaternion Slerp(Quaternion a, Quaternion b, float t) => SlerpUnclamped(a, b, Mathf.Clamp01(t));
 
-        public static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)
+        static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)
         {
             a = Normalize(a); b = Normalize(b);
             float d = Dot(a, b);

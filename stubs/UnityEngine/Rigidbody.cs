@@ -26,14 +26,9 @@ namespace UnityEngine
     {
         Vector3 linear;
         Vector3 angular;
-        float bodyMass = 1f;
-        bool sleeping;
+        // The game never sets a mass, so every body has Unity's default of 1.
+        const float bodyMass = 1f;
 
-        public float mass
-        {
-            get { return bodyMass; }
-            set { bodyMass = Mathf.Max(value, 1e-7f); }
-        }
         public float angularDrag { get; set; } = 0.05f;
         public bool isKinematic { get; set; }
         public bool useGravity { get; set; } = true;
@@ -44,12 +39,12 @@ namespace UnityEngine
         public Vector3 velocity
         {
             get { return linear; }
-            set { linear = value; sleeping = false; }
+            set { linear = value; }
         }
         public Vector3 angularVelocity
         {
             get { return angular; }
-            set { angular = value; sleeping = false; }
+            set { angular = value; }
         }
         public Vector3 position
         {
@@ -81,13 +76,9 @@ namespace UnityEngine
 
         public void Sleep()
         {
-            sleeping = true;
             linear = Vector3.zero;
             angular = Vector3.zero;
         }
-
-        public void WakeUp() { sleeping = false; }
-        public bool IsSleeping() { return sleeping; }
 
         Vector3 Change(Vector3 f, ForceMode mode)
         {

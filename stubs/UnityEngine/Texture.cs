@@ -39,11 +39,10 @@ namespace UnityEngine
     public class Texture2D : Texture
     {
         Color[] pixels;
-        byte[] data;
         readonly bool mips;
 
         public TextureFormat format { get; private set; }
-        public int mipmapCount { get { int n = 1; for (int s = Math.Max(w, h); mips && s > 1; s /= 2) n++; return n; } }
+        int mipmapCount { get { int n = 1; for (int s = Math.Max(w, h); mips && s > 1; s /= 2) n++; return n; } }
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
@@ -69,15 +68,15 @@ namespace UnityEngine
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
 
-        public void LoadRawTextureData(byte[] bytes) { data = bytes; }
-        public byte[] GetRawTextureData() { return data; }
+        // Raw data is not decoded: the pixels stay blank.
+        public void LoadRawTextureData(byte[] bytes) { }
 
-        // Reads the size from a PNG or JPEG header and keeps the bytes; the pixels stay blank.
+        // Reads the size from a PNG or JPEG header; the pixels stay blank.
         public bool LoadImage(byte[] bytes)
         {
             int iw, ih;
             if (!ReadImageSize(bytes, out iw, out ih)) return false;
-            w = iw; h = ih; data = bytes; pixels = null;
+            w = iw; h = ih; pixels = null;
             return true;
         }
 

@@ -7,7 +7,7 @@ namespace UnityEngine
     [Serializable]
     public struct Vector2 : IEquatable<Vector2>
     {
-        public const float kEpsilon = 1E-05f;
+        const float kEpsilon = 1E-05f;
         public float x;
         public float y;
 
@@ -31,7 +31,7 @@ namespace UnityEngine
         public Vector2 normalized { get { Vector2 v = this; v.Normalize(); return v; } }
 
         public void Set(float newX, float newY) { x = newX; y = newY; }
-        public void Normalize()
+        void Normalize()
         {
             float m = magnitude;
             if (m > kEpsilon) this = this / m; else this = zero;
@@ -67,11 +67,6 @@ namespace UnityEngine
             if (denom < 1E-15f) return 0f;
             float dot = Mathf.Clamp(Dot(from, to) / denom, -1f, 1f);
             return (float)Math.Acos(dot) * Mathf.Rad2Deg;
-        }
-
-        public static float SignedAngle(Vector2 from, Vector2 to)
-        {
-            return Angle(from, to) * Math.Sign(from.x * to.y - from.y * to.x);
         }
 
         public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);

@@ -7,8 +7,8 @@ namespace UnityEngine
     [Serializable]
     public struct Vector3 : IEquatable<Vector3>
     {
-        public const float kEpsilon = 1E-05f;
-        public const float kEpsilonNormalSqrt = 1E-15f;
+        internal const float kEpsilon = 1E-05f;
+        const float kEpsilonNormalSqrt = 1E-15f;
         public float x;
         public float y;
         public float z;
@@ -49,16 +49,13 @@ namespace UnityEngine
         public Vector3 normalized => Normalize(this);
 
         public void Set(float newX, float newY, float newZ) { x = newX; y = newY; z = newZ; }
-        public void Normalize() { this = Normalize(this); }
         public void Scale(Vector3 s) { x *= s.x; y *= s.y; z *= s.z; }
 
-        public static Vector3 Normalize(Vector3 v)
+        static Vector3 Normalize(Vector3 v)
         {
             float m = v.magnitude;
             return m > kEpsilon ? v / m : zero;
         }
-        public static float Magnitude(Vector3 v) => v.magnitude;
-        public static float SqrMagnitude(Vector3 v) => v.sqrMagnitude;
         public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
         public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
         public static Vector3 Cross(Vector3 a, Vector3 b) => new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
@@ -91,26 +88,6 @@ namespace UnityEngine
             return (float)Math.Acos(dot) * Mathf.Rad2Deg;
         }
 
-        public static float SignedAngle(Vector3 from, Vector3 to, Vector3 axis)
-        {
-            float a = Angle(from, to);
-            return Dot(axis, Cross(from, to)) < 0f ? -a : a;
-        }
-
-        public static Vector3 Project(Vector3 v, Vector3 onNormal)
-        {
-            float sq = Dot(onNormal, onNormal);
-            if (sq < Mathf.Epsilon) return zero;
-            return onNormal * (Dot(v, onNormal) / sq);
-        }
-
-        public static Vector3 ProjectOnPlane(Vector3 v, Vector3 planeNormal)
-        {
-            float sq = Dot(planeNormal, planeNormal);
-            if (sq < Mathf.Epsilon) return v;
-            return v - planeNormal * (Dot(v, planeNormal) / sq);
-        }
-
         // Rotates v about the unit axis by angle radians (Rodrigues).
         static Vector3 Rotate(Vector3 v, Vector3 axis, float angle)
         {
@@ -127,7 +104,7 @@ namespace UnityEngine
 
         public static Vector3 Slerp(Vector3 a, Vector3 b, float t) => SlerpUnclamped(a, b, Mathf.Clamp01(t));
 
-        public static Vector3 SlerpUnclamped(Vector3 a, Vector3 b, float t)
+        static Vector3 SlerpUnclamped(Vector3 a, Vector3 b, float t)
         {
             float am = a.magnitude, bm = b.magnitude;
             if (am < kEpsilon || bm < kEpsilon) return LerpUnclamped(a, b, t);
