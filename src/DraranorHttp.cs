@@ -136,12 +136,11 @@ public class DraranorHttp
             object range;
             if (jsonDict.TryGetValue("range", out range))
             {
-                // The casts need boxed ints; any other numeric type throws InvalidCastException.
-                int rangeStart = (int)range;
+                int rangeStart = Convert.ToInt32(range);
                 object rangeEnd;
                 if (jsonDict.TryGetValue("rangeEnd", out rangeEnd))
                 {
-                    request.AddRange(rangeStart, (int)rangeEnd);
+                    request.AddRange(rangeStart, Convert.ToInt32(rangeEnd));
                 }
                 else
                 {
