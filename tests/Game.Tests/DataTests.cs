@@ -14,22 +14,6 @@ namespace Game.Tests
 	/// </summary>
 	public class DataTests : EngineTest
 	{
-		// The named child path under root, made where missing; returns its last object.
-		static GameObject Child(Transform root, string path)
-		{
-			foreach (string name in path.Split('/'))
-			{
-				Transform next = root.Find(name);
-				if (next == null)
-				{
-					next = new GameObject(name).transform;
-					next.SetParent(root);
-				}
-				root = next;
-			}
-			return root.gameObject;
-		}
-
 		// Game over banks the run (GameOverScreen), then the next run starts from zero.
 		static void BankRun(float distance)
 		{

@@ -27,6 +27,23 @@ namespace Game.Tests
 			Input.ResetInput();
 		}
 
+		// The named child path under root, made where missing, as a prefab holds it; returns its last
+		// object.
+		protected static GameObject Child(Transform root, string path)
+		{
+			foreach (string name in path.Split('/'))
+			{
+				Transform next = root.Find(name);
+				if (next == null)
+				{
+					next = new GameObject(name).transform;
+					next.SetParent(root);
+				}
+				root = next;
+			}
+			return root.gameObject;
+		}
+
 		public virtual void Dispose()
 		{
 			EngineLoop.Reset();

@@ -15,22 +15,6 @@ namespace Game.Tests
 	/// </summary>
 	public class ScreenTests : EngineTest
 	{
-		// The named child path under root, made as the prefab holds it; returns its last object.
-		static GameObject Child(Transform root, string path)
-		{
-			foreach (string name in path.Split('/'))
-			{
-				Transform next = root.Find(name);
-				if (next == null)
-				{
-					next = new GameObject(name).transform;
-					next.SetParent(root);
-				}
-				root = next;
-			}
-			return root.gameObject;
-		}
-
 		static void Click(Transform root, string path)
 		{
 			root.Find(path).GetComponent<Button>().OnPointerClick(null);
