@@ -37,6 +37,12 @@ namespace UnityEngine
             }
         }
 
+        public static string LayerToName(int layer)
+        {
+            if (layer < 0 || layer > 31) return "";
+            lock (gate) return names[layer] ?? "";
+        }
+
         public static int GetMask(params string[] layerNames)
         {
             if (layerNames == null) throw new ArgumentNullException("layerNames");

@@ -16,8 +16,9 @@ namespace UnityEngine
 
     public static class Physics
     {
-        const int DefaultRaycastLayers = -5;
+        public const int DefaultRaycastLayers = -5;
         static readonly Vector3 defaultGravity = new Vector3(0f, -9.81f, 0f);
+        static readonly uint[] ignoredLayers = new uint[32];
 
         public static Vector3 gravity { get; set; } = defaultGravity;
 
@@ -60,11 +61,26 @@ namespace UnityEngine
         public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
         {
             if (layer1 < 0 || layer1 > 31 || layer2 < 0 || layer2 > 31) throw new ArgumentException("Layer numbers must be between 0 and 31");
+            SetBit(layer1, layer2, ignore);
+            SetBit(layer2, layer1, ignore);
+        }
+
+        public static bool GetIgnoreLayerCollision(int layer1, int layer2)
+        {
+            if (layer1 < 0 || layer1 > 31 || layer2 < 0 || layer2 > 31) throw new ArgumentException("Layer numbers must be between 0 and 31");
+            return (ignoredLayers[layer1] & (1u << layer2)) != 0;
+        }
+
+        static void SetBit(int row, int bit, bool on)
+        {
+            if (on) ignoredLayers[row] |= 1u << bit;
+            else ignoredLayers[row] &= ~(1u << bit);
         }
 
         internal static void ResetState()
         {
             gravity = defaultGravity;
+            Array.Clear(ignoredLayers, 0, ignoredLayers.Length);
         }
     }
 }
